@@ -44,7 +44,8 @@ public sealed class PlatformServices
                 new Windows.WindowsStartupLauncher(),
                 new Windows.WindowsAccessibilitySettings(),
                 new Windows.WindowsNotifier());
-        if (OperatingSystem.IsMacOS())
+        // NETDRIVEMANAGER_PLATFORM=macos : services macOS sur un hôte de remplacement (programmes de stubs/macos/bin).
+        if (OperatingSystem.IsMacOS() || Environment.GetEnvironmentVariable("NETDRIVEMANAGER_PLATFORM") == "macos")
             return new PlatformServices(
                 new MacOS.MacKeychainVault(),
                 new MacOS.SmbfsMounter(),

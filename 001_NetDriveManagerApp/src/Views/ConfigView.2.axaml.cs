@@ -6,7 +6,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
-using NetDriveManager.App.ViewModels;
 using NetDriveManager.Core;
 using NetDriveManager.Core.Models;
 
@@ -68,30 +67,6 @@ public sealed partial class ConfigView : UserControl
         }
     }
 
-    private async void OnSendDiagnosticClick(object? sender, RoutedEventArgs e)
-    {
-        // Without opt-in nothing is sent, and the status only says that analytics are off.
-        if (!_config.AnalyticsOptIn)
-        {
-            StatusText.Text = Tr("Analytics_NotEnabled");
-            return;
-        }
-
-        try
-        {
-            var status = await TelemetryCoordinator.SendDiagnosticNowAsync(_config).ConfigureAwait(true);
-            // An empty status from the coordinator is shown as "not enabled". Any other status is
-            // used as a translation key.
-            StatusText.Text = string.IsNullOrEmpty(status) ? Tr("Analytics_NotEnabled") : Tr(status);
-        }
-        catch (Exception ex)
-        {
-            // Only the exception type goes into the log, not its message.
-            AppLog.Warning("Telemetry: exception feedback — " + ex.GetType());
-            StatusText.Text = Tr("Telemetry_Skipped_NetworkOrHttp");
-        }
-    }
-
     private void ShowCurrentVersion()
     {
         SetBadge(UpdateBadge, UpdateBadgeText, Tone.Neutral, "v" + AppVersion.Current);
@@ -110,58 +85,6 @@ public sealed partial class ConfigView : UserControl
         else if (OperatingSystem.IsWindows())
         {
             await ProcessRunner.RunAsync("explorer", new[] { "https://garrarix.com" }).ConfigureAwait(true);
-        }
-    }
-
-    private async void OnUpdateCheckClick(object? sender, RoutedEventArgs e)
-    {
-        SetChecking(true, Tr("Msg_UpdateChecking"));
-        var result = await UpdateService.CheckAsync().ConfigureAwait(true);
-        SetChecking(false);
-
-        if (result.HasUpdate)
-        {
-            SetBadge(UpdateBadge, UpdateBadgeText, Tone.Info, "v" + result.LatestVersion);
-            UpdateVersionText.Text = Tr("Msg_UpdateAvailable", result.LatestVersion);
-            UpdateApplyButton.IsVisible = true;
-        }
-        else if (result.Error is not null)
-        {
-            SetBadge(UpdateBadge, UpdateBadgeText, Tone.Neutral, Tr("Msg_UpdateCheckFailed"));
-            UpdateVersionText.Text = result.Error;
-            UpdateApplyButton.IsVisible = false;
-        }
-        else
-        {
-            SetBadge(UpdateBadge, UpdateBadgeText, Tone.Success, Tr("Msg_UpdateUpToDate"));
-            UpdateVersionText.Text = Tr("Msg_VersionLabel", AppVersion.Current);
-            UpdateApplyButton.IsVisible = false;
-        }
-    }
-
-    private async void OnUpdateApplyClick(object? sender, RoutedEventArgs e)
-    {
-        SetChecking(true, Tr("Msg_UpdateApplying"));
-        var applied = await UpdateService.ApplyAsync(_platform).ConfigureAwait(true);
-        // After a successful apply the app shuts down right away, and the UI is not reset.
-        if (applied)
-        {
-            _shutdown();
-            return;
-        }
-
-        SetChecking(false);
-        // An official release falls back to the "check failed" state. Other builds only show that
-        // an installed version is needed, and the badge and Apply button are left unchanged.
-        if (_platform.IsOfficialRelease)
-        {
-            SetBadge(UpdateBadge, UpdateBadgeText, Tone.Neutral, Tr("Msg_UpdateCheckFailed"));
-            UpdateVersionText.Text = Tr("Msg_UpdateCheckHint");
-            UpdateApplyButton.IsVisible = false;
-        }
-        else
-        {
-            UpdateVersionText.Text = Tr("Msg_UpdateNeedsInstall");
         }
     }
 
@@ -427,7 +350,7 @@ public sealed partial class ConfigView : UserControl
         }
 
         // Déplace le mot de passe du coffre (les sessions SSO n'en ont pas).
-        if (cred.Kind != CredentialKind.Sso)
+        if (cred.Kind != CredentialKind.Session)
         {
             // The secret is copied under the new id before the old entry is deleted. If no secret
             // is found, the old id is still deleted and nothing is stored under the new one.
@@ -534,7 +457,7 @@ public sealed partial class ConfigView : UserControl
         foreach (var cred in _config.Credentials)
         {
             string detail;
-            if (cred.Kind == CredentialKind.Sso)
+            if (cred.Kind == CredentialKind.Session)
             {
                 detail = Tr("Msg_AccountSessionSso");
             }

@@ -487,10 +487,10 @@ namespace NetDriveManager.App.Views
             var target = _config.Targets.FirstOrDefault();
             if (target is not null)
             {
-                // A throwaway button carries the Id in Tag, matching what OnDiagnoseDriveClick
+                // A throwaway button carries the Id in Tag, matching what OnDiagnosticClicked
                 // pulls from a real row button.
                 var fake = new Button { Tag = target.Id };
-                OnDiagnoseDriveClick(fake, new RoutedEventArgs());
+                OnDiagnosticClicked(fake, new RoutedEventArgs());
             }
         }
     }

@@ -51,10 +51,17 @@ public sealed partial class ConfigView : UserControl
     /// <summary>Envoie un diagnostic avec l'état courant de chaque lecteur.</summary>
     private async void OnSendDiagnosticClicked(object? sender, RoutedEventArgs e)
     {
+        DiagnosticStatusText.IsVisible = true;
+        // Without opt-in nothing is sent, and the status only says that analytics are off.
+        if (!_config.AnalyticsOptIn)
+        {
+            DiagnosticStatusText.Text = Tr("Analytics_NotEnabled");
+            return;
+        }
+
         // Disabled during the send so that reports cannot overlap. The finally block re-enables it
         // even on error.
         SendDiagnosticButton.IsEnabled = false;
-        DiagnosticStatusText.IsVisible = true;
         DiagnosticStatusText.Text = Tr("Msg_DiagSending");
         try
         {
@@ -62,10 +69,10 @@ public sealed partial class ConfigView : UserControl
             var statuses = new List<DriveStatus>();
             foreach (var t in _config.Targets)
             {
-                // Targets are probed one after another. Any state other than Mounted is reported
+                // Targets are probed one after another. Any state other than Connected is reported
                 // as not mounted.
                 var state = await _platform.Mounter.ProbeAsync(t);
-                statuses.Add(new DriveStatus(t.Label, state == MountState.Mounted));
+                statuses.Add(new DriveStatus(t.Label, state == MountState.Connected));
             }
             var ok = await TelemetryCoordinator.SendDiagnosticAsync(_config, statuses);
             DiagnosticStatusText.Text = ok ? Tr("Msg_DiagSentOk") : Tr("Msg_DiagSentKo");

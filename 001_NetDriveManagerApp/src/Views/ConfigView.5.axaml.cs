@@ -11,13 +11,8 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using NetDriveManager.App.Config;
 using NetDriveManager.App.Localization;
-using NetDriveManager.App.Security;
-using NetDriveManager.App.Services;
-using NetDriveManager.App.Update;
 using NetDriveManager.Core.Models;
-using NetDriveManager.Core.Platform;
 
 namespace NetDriveManager.App.Views;
 
@@ -26,16 +21,12 @@ namespace NetDriveManager.App.Views;
 /// </summary>
 public sealed partial class ConfigView : UserControl
 {
-    private AppConfig _config = new();
-    private UpdateService? _updater;
-
     /// <summary>
-    /// Reads the saved config first, because every toggle and radio set below mirrors a value from
-    /// _config.
+    /// Renders the screen from _config, already read and sanitized by ReloadAsync: every toggle and
+    /// radio set below mirrors a value from _config.
     /// </summary>
     private async Task OnLoaded(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
-        _config = await _store.LoadAsync();
         RefreshDrives();
         RefreshAccounts();
 
@@ -79,8 +70,8 @@ public sealed partial class ConfigView : UserControl
 
         _suppressLanguageToggle = true;
         LangSystem.IsChecked = _config.Language == AppLanguage.System;
-        LangFr.IsChecked = _config.Language == AppLanguage.FrancaisFr;
-        LangEn.IsChecked = _config.Language == AppLanguage.EnglishUs;
+        LangFr.IsChecked = _config.Language == AppLanguage.Fr;
+        LangEn.IsChecked = _config.Language == AppLanguage.En;
         _suppressLanguageToggle = false;
     }
 
@@ -94,6 +85,14 @@ public sealed partial class ConfigView : UserControl
             // made since the last check takes effect. The apply handler then uses this same
             // instance.
             _updater = new UpdateService(_config.UpdateFeedUrl, _config.BetaChannel);
+            // A build Velopack did not install cannot update itself: say so plainly.
+            if (!_updater.IsInstalled)
+            {
+                UpdateVersionText.Text = Tr("Msg_UpdateNeedsInstall");
+                UpdateApplyButton.IsVisible = false;
+                return;
+            }
+
             // ConfigureAwait(true) resumes on the UI thread, which the control updates below need.
             var status = await _updater.CheckAsync().ConfigureAwait(true);
             if (status.Available)
@@ -126,6 +125,12 @@ public sealed partial class ConfigView : UserControl
         // Apply only works after a check has created _updater. Before any check it returns
         // silently.
         if (_updater is null) return;
+        if (!_updater.IsInstalled)
+        {
+            UpdateVersionText.Text = Tr("Msg_UpdateNeedsInstall");
+            return;
+        }
+
         // The button is re-enabled only on failure. On success it stays disabled, because the call
         // is expected to end with the app being replaced.
         UpdateApplyButton.IsEnabled = false;

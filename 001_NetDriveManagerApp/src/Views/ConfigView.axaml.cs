@@ -55,6 +55,7 @@ public sealed partial class ConfigView : UserControl
         DrivesList.ItemsSource = _drives;
         AccountsList.ItemsSource = _accounts;
         PerfList.ItemsSource = _perfRows;
+        AccountsList.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<object>((_, _) => BuildAccountRow());
         // L'autocomplétion suggère les serveurs connus mais saisit librement :
         // on ouvre la liste dès le focus, et l'IP est pré-remplie depuis les
         // serveurs déjà vus.
@@ -122,7 +123,6 @@ public sealed partial class ConfigView : UserControl
         // The loaded config is sanitized before anything renders from it, so every view below
         // reads the same cleaned values.
         _config = (await _store.LoadAsync()).Sanitized();
-        RenderAll();
         // A profile failure is shown but does not abort the reload; profiles and the startup
         // toggle are still rendered from the config already loaded.
         try
@@ -134,10 +134,9 @@ public sealed partial class ConfigView : UserControl
             ProfileMessage.Text = Tr("Msg_ProfilesLoadFailed", ex.Message);
         }
 
-        RenderProfiles();
-        SyncStartupToggle();
-        // Clears any status left from a previous visit to this screen.
-        StatusText.Text = string.Empty;
+        // Renders everything (lists, profiles, startup and trigger state, toggles); its status
+        // line replaces any status left from a previous visit to this screen.
+        await OnLoaded(this, new RoutedEventArgs());
     }
 
     private async void OnLanguageChanged(object? sender, RoutedEventArgs e)

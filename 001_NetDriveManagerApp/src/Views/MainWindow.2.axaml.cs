@@ -6,20 +6,17 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using NetDriveManager.Core;
-using NetDriveManager.Core.Managers;
 using NetDriveManager.Core.Models;
 using Velopack;
 using Velopack.Locators;
-using WindowsStartup = NetDriveManager.Windows.StartupRegistration;
-using MacStartup = NetDriveManager.MacOS.StartupRegistration;
 
 namespace NetDriveManager.App.Views;
 
 public sealed partial class MainWindow : Window
 {
-    private async void OnConfigBack(object? sender, System.EventArgs e)
+    private void OnConfigBack(object? sender, System.EventArgs e)
     {
-        await ReloadProfile(_configManager.Load());
+        OnConfigBack();
     }
 
     // ----------------------------- Versions / mises à jour / diagnostic -----------------------------
@@ -105,55 +102,6 @@ public sealed partial class MainWindow : Window
         else if (OperatingSystem.IsWindows())
         {
             await ProcessRunner.RunAsync("explorer", ["https://publisher.example"]);
-        }
-    }
-
-    private async Task CheckUpdatesAsync()
-    {
-        try
-        {
-            IUpdateInfo? info = await _updateManager.CheckForUpdatesAsync();
-            if (info?.TargetFullRelease is { } release)
-            {
-                // Bannière rouge : bouton « Télécharger » d'abord, puis « Installer » une fois prêt.
-                UpdateText.Text = Tr("Msg_UpdateText", release.Version);
-                UpdateButton.Tag = release;
-                UpdateButton.Content = Tr("Msg_DoDownload");
-                UpdateBanner.IsVisible = true;
-            }
-        }
-        catch
-        {
-            // Réseau indisponible ou service non configuré : pas d'action, l'app fonctionne.
-        }
-    }
-
-    private async void OnUpdateClick(object? sender, RoutedEventArgs e)
-    {
-        if (UpdateButton.Tag is not VelopackAsset release)
-        {
-            return;
-        }
-
-        try
-        {
-            if (!_updateManager.IsInstalled)
-            {
-                // Lancement en mode développement : la mise à jour s'installe via l'app packagée.
-                UpdateText.Text = Tr("Msg_UpdateDev");
-                UpdateButton.IsVisible = false;
-                return;
-            }
-
-            await _updateManager.DownloadUpdatesAsync(release);
-            UpdateText.Text = Tr("Msg_ReadyToInstall");
-            UpdateButton.Content = Tr("Msg_DoInstall");
-            UpdateButton.Tag = null;
-            UpdateButton.Click += (_, _) => _updateManager.ApplyUpdatesAndRestart(release);
-        }
-        catch
-        {
-            UpdateText.Text = Tr("Msg_UpdateFailed");
         }
     }
 

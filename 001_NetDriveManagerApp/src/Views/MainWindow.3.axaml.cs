@@ -5,8 +5,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia;
 using Avalonia.Layout;
 using NetDriveManager.App.Localization;
-using NetDriveManager.App.Services;
-using NetDriveManager.App.ViewModels;
 using Avalonia.Platform.Storage;
 using Avalonia.Automation;
 using Avalonia.Controls.Shapes;
@@ -100,7 +98,7 @@ public sealed partial class MainWindow : Window
         ChangelogList = new ItemsControl
         {
             Name = "ChangelogList",
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildChangelogItem())
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildReleaseEntry())
         };
         ChangelogOverlay = CreateOverlay("ChangelogOverlay", "Main_ChangelogTitle", "Main_ChangelogSubtitle",
             new Thickness(22, 20, 16, 10), OnChangelogClose, ChangelogList);
@@ -109,7 +107,7 @@ public sealed partial class MainWindow : Window
         DiagList = new ItemsControl
         {
             Name = "DiagList",
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildDiagItem())
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildDiagnosticsSection())
         };
         DiagOverlay = CreateOverlay("DiagOverlay", "Main_DiagTitle", "Main_DiagSubtitle",
             new Thickness(22, 20, 16, 8), OnDiagClose, DiagList);
@@ -295,7 +293,7 @@ public sealed partial class MainWindow : Window
         UpdateButton = new Button { Name = "UpdateButton", Classes = { "primary" } };
         Grid.SetColumn(UpdateButton, 1);
         SetTr(UpdateButton, ContentControl.ContentProperty, "Common_Update");
-        UpdateButton.Click += OnUpdateClick;
+        UpdateButton.Click += OnUpdate;
 
         UpdateBanner = CreateBanner("UpdateBanner", "BrandPrimaryFade", "BrandPrimary", new Grid
         {
@@ -602,7 +600,7 @@ public sealed partial class MainWindow : Window
         DrivesList = new ItemsControl
         {
             Name = "DrivesList",
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildDriveItem())
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildDriveRow())
         };
 
         // EmptyState and the scrolling list occupy the same Panel cell and overlap. Only their

@@ -21,6 +21,14 @@ public sealed partial class MainWindow : Window
             UpdateGuard.ClearIfReached(AppVersion.Current);
             var config = await new ConfigStore(ConfigStore.DefaultPath()).LoadAsync();
             _updater = new UpdateService(config.UpdateFeedUrl, config.BetaChannel);
+            if (!_updater.IsInstalled)
+            {
+                // Build non installé par Velopack (dotnet run) : on le dit clairement, sans chercher de mise à jour.
+                UpdateText.Text = Tr("Msg_UpdateDev");
+                UpdateButton.IsVisible = false;
+                UpdateBanner.IsVisible = true;
+                return;
+            }
             var status = await _updater.CheckAsync();
             if (status.Available && status.Version is not null)
             {

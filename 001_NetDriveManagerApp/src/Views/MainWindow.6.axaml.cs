@@ -6,8 +6,6 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using NetDriveManager.App.ViewModels;
-using NetDriveManager.Backend;
 using NetDriveManager.Core;
 using System.Runtime.InteropServices;
 // ReSharper disable UnusedMember.Local
@@ -16,11 +14,6 @@ namespace NetDriveManager.App.Views;
 
 public sealed partial class MainWindow : Window
 {
-    public MainWindow()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// All binding paths resolve against the entry's DataContext, so the entry type must expose
     /// Header, Date and Items.
@@ -110,7 +103,7 @@ public sealed partial class MainWindow : Window
 
         var checks = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildCheckRow())
+            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildStatusRow())
         };
         checks.Bind(ItemsControl.ItemsSourceProperty, new Binding("Checks"));
 

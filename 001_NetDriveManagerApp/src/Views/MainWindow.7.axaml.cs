@@ -5,7 +5,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using NetDriveManager.App.ViewModels;
 using NetDriveManager.Core.Models;
 
 namespace NetDriveManager.App.Views;

@@ -63,9 +63,9 @@ public sealed partial class MainWindow : Window
             // already mounted does not trigger a pointless connect pass.
             if (_rows.Count > 0 && _rows.Any(r => !r.IsConnected))
             {
-                await ConnectAllWithFeedbackAsync();
+                await ConnectAllAsync();
             }
-            await CheckUpdatesAsync();
+            await StartupUpdateCheckAsync();
         };
     }
 
@@ -104,7 +104,7 @@ public sealed partial class MainWindow : Window
             };
             // Kerberos needs no stored password, so any secret left under the same account id is
             // removed rather than kept.
-            if (result.Kind == CredentialKind.Kerberos)
+            if (result.Kind == CredentialKind.Session)
             {
                 await _platform.Vault.DeleteAsync(credential.Id);
             }
@@ -136,7 +136,7 @@ public sealed partial class MainWindow : Window
 
             Onboarding.IsVisible = false;
             await RefreshAsync();
-            await ConnectAllWithFeedbackAsync();
+            await ConnectAllAsync();
         }
         catch (Exception ex)
         {
@@ -208,7 +208,7 @@ public sealed partial class MainWindow : Window
         // Ctrl+R is ignored while the configuration screen is shown.
         if (e.Key == Key.R && MainView.IsVisible)
         {
-            _ = ConnectAllWithFeedbackAsync();
+            _ = ConnectAllAsync();
             e.Handled = true;
         }
         else if (e.Key == Key.OemComma)
@@ -325,7 +325,7 @@ public sealed partial class MainWindow : Window
                 // Kerberos accounts have no stored username to compare against, so they are never
                 // reported as conflicting. An unknown CredentialId yields null and is skipped as
                 // well.
-                if (cred is { Kind: not CredentialKind.Kerberos })
+                if (cred is { Kind: not CredentialKind.Session })
                 {
                     var mounted = await _platform.Mounter.GetMountedUserAsync(target);
                     // A null mounted user means the owner could not be read; that is not treated
@@ -505,7 +505,7 @@ public sealed partial class MainWindow : Window
             }
         }
 
-        await ConnectAllWithFeedbackAsync();
+        await ConnectAllAsync();
     }
 
     private void OnDriveConnectClick(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
@@ -541,7 +541,7 @@ public sealed partial class MainWindow : Window
     }
 
     private async void OnConnectClick(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
-        => await ConnectAllWithFeedbackAsync();
+        => await ConnectAllAsync();
 
     private static string Tr(string key) => Localizer.Instance[key];
 

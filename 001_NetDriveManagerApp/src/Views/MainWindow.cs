@@ -7,10 +7,7 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using AvaloniaApp = Avalonia.Application;
 using Avalonia.Platform.Storage;
-using NetDriveManager.App.Services;
 using NetDriveManager.Core.Models;
-using NetDriveManager.Core.Services;
-using NetDriveManager.Windows.Services;
 
 namespace NetDriveManager.App.Views;
 

@@ -15,26 +15,28 @@ public sealed class MountOrchestrator(ICredentialVault vault, IMounter mounter, 
         if (credential is null)
             return Log(new MountResult(target, MountState.Failed, $"Compte « {target.CredentialId} » introuvable pour « {target.Label} »."));
 
-        string? secret = null;
-        if (credential.Kind != CredentialKind.Session)
-        {
-            secret = await vault.RetrieveAsync(credential.Id);
-            // En silencieux, pas de secret = échec explicite : aucune invite ne s'ouvre.
-            if (secret is null && silentOnly)
-                return Log(new MountResult(target, MountState.Failed, $"Aucun mot de passe enregistré pour le compte « {credential.Id} »."));
-        }
-
-        var address = string.IsNullOrWhiteSpace(target.PinnedIp) ? target.Host : target.PinnedIp!.Trim();
-        if (address != target.Host)
-        {
-            var entry = await hosts.LookupAsync(target.Host);
-            if (entry.Source != HostsMappingSource.None && entry.CurrentIp != address)
-                AppLog.Warn($"« {target.Host} » pointe vers {entry.CurrentIp} dans hosts ; montage sur l'IP figée {address}.");
-        }
-
         MountResult result;
+        // Un coffre ou un hosts illisible donne un échec pour ce lecteur, jamais une exception :
+        // ConnectAllAsync rend un résultat par lecteur.
         try
         {
+            string? secret = null;
+            if (credential.Kind != CredentialKind.Session)
+            {
+                secret = await vault.RetrieveAsync(credential.Id);
+                // En silencieux, pas de secret = échec explicite : aucune invite ne s'ouvre.
+                if (secret is null && silentOnly)
+                    return Log(new MountResult(target, MountState.Failed, $"Aucun mot de passe enregistré pour le compte « {credential.Id} »."));
+            }
+
+            var address = string.IsNullOrWhiteSpace(target.PinnedIp) ? target.Host : target.PinnedIp!.Trim();
+            if (address != target.Host)
+            {
+                var entry = await hosts.LookupAsync(target.Host);
+                if (entry.Source != HostsMappingSource.None && entry.CurrentIp != address)
+                    AppLog.Warn($"« {target.Host} » pointe vers {entry.CurrentIp} dans hosts ; montage sur l'IP figée {address}.");
+            }
+
             result = await mounter.MountAsync(target, address, credential, secret);
         }
         catch (Exception ex)

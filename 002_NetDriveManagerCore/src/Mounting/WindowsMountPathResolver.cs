@@ -14,5 +14,5 @@ public sealed class WindowsMountPathResolver
 
     /// <summary>Ce qu'on ouvre dans l'Explorateur : la racine du lecteur, sinon le chemin UNC.</summary>
     public string OpenPath(MountTarget target)
-        => LocalName(target) is { } local ? local + @"\" : RemotePath(target, string.IsNullOrWhiteSpace(target.PinnedIp) ? target.Host : target.PinnedIp!);
+        => LocalName(target) is { } local ? local + @"\" : RemotePath(target, string.IsNullOrWhiteSpace(target.PinnedIp) ? target.Host : target.PinnedIp!.Trim());
 }
