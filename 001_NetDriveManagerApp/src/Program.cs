@@ -12,7 +12,9 @@ internal static class Program
     {
         // Runs before any argument handling, so Velopack's own startup handling also runs on
         // --mount launches and on second instances.
-        Velopack.VelopackApp.Build().Run();
+        // Pas d'application automatique d'un paquet resté en attente : c'est UpdateGuard qui décide
+        // (sinon une mise à jour ratée serait retentée à chaque démarrage, cf. 1.3.9).
+        Velopack.VelopackApp.Build().SetAutoApplyOnStartup(false).Run();
 
         // --mount : montage silencieux, sans panneau (tâche de démarrage / relogon).
         if (args.Contains("--mount"))

@@ -9,7 +9,8 @@ public sealed class MacAccessibilitySettings : IAccessibilitySettings
 {
     public bool ReduceMotion()
     {
-        var r = ProcessRunner.RunAsync("defaults", ["read", "com.apple.universalaccess", "reduceMotion"]).GetAwaiter().GetResult();
+        // Hors du fil de l'interface : attendre ici une suite postée sur ce fil le bloquerait.
+        var r = Task.Run(() => ProcessRunner.RunAsync("defaults", ["read", "com.apple.universalaccess", "reduceMotion"])).GetAwaiter().GetResult();
         return r.Ok && r.StdOut.Trim() == "1";
     }
 

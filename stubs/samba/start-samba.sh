@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in for the office SMB file server that NetDriveManager maps drives from: a real Samba
-# (Debian's smbd) listening on 127.0.0.1:445 only, with share « partage » and user « alice ».
+# (Debian's smbd) listening on 127.0.0.1:445 only, with share « partage » and users « alice » and
+# « bob » (a second account, to mount the share « by hand » under another user).
 # Usage: start-samba.sh         start (does nothing if already running), print connection details
 #        start-samba.sh --stop  stop it
 # State (smb.conf, share folder, logs, pid): $NDM_SAMBA_DIR, default /tmp/ndm-samba.
@@ -11,6 +12,8 @@ CONF="$DIR/smb.conf"
 SHARE_DIR="$DIR/partage"
 USER_NAME=alice
 PASSWORD='S3cret!pa$$'
+OTHER_USER=bob
+OTHER_PASSWORD='B0b-pa$$'
 
 running() { [ -f "$DIR/run/smbd.pid" ] && kill -0 "$(cat "$DIR/run/smbd.pid")" 2>/dev/null; }
 
@@ -47,12 +50,15 @@ cat > "$CONF" <<CONF
 [partage]
     path = $SHARE_DIR
     read only = no
-    valid users = $USER_NAME
+    valid users = $USER_NAME $OTHER_USER
 CONF
 
-id "$USER_NAME" >/dev/null 2>&1 || useradd --no-create-home --shell /usr/sbin/nologin "$USER_NAME"
+for u in "$USER_NAME" "$OTHER_USER"; do
+    id "$u" >/dev/null 2>&1 || useradd --no-create-home --shell /usr/sbin/nologin "$u"
+done
 chown "$USER_NAME" "$SHARE_DIR"
 printf '%s\n%s\n' "$PASSWORD" "$PASSWORD" | smbpasswd -c "$CONF" -a -s "$USER_NAME" >/dev/null
+printf '%s\n%s\n' "$OTHER_PASSWORD" "$OTHER_PASSWORD" | smbpasswd -c "$CONF" -a -s "$OTHER_USER" >/dev/null
 
 if ! running; then
     smbd -D -s "$CONF"
@@ -63,3 +69,4 @@ if ! running; then
 fi
 
 echo "Samba prêt : //127.0.0.1/partage  utilisateur $USER_NAME  mot de passe $PASSWORD  (dossier $SHARE_DIR)"
+echo "Second compte : $OTHER_USER  mot de passe $OTHER_PASSWORD"

@@ -70,7 +70,7 @@ public sealed class OnboardingTests
     public async Task Finishing_with_a_manual_account_saves_both_and_connects_the_drive()
     {
         var (window, view) = await StartAsync();
-        Fill(view, "bureau-alice", "alice", "S3cret!pa$$", "Partage", "127.0.0.1", "partage");
+        Fill(view, "bureau-alice", "alice", MacOS.MacStubs.Password, "Partage", "127.0.0.1", "partage");
 
         Click(view.FinishButton);
         await Until(() => !view.IsVisible);
@@ -83,7 +83,7 @@ public sealed class OnboardingTests
         Assert.Equal(("Partage", "127.0.0.1", "partage", "bureau-alice"), (target.Label, target.Host, target.Share, target.CredentialId));
 
         var platform = PlatformServices.Create();
-        Assert.Equal("S3cret!pa$$", await platform.Vault.RetrieveAsync("bureau-alice"));
+        Assert.Equal(MacOS.MacStubs.Password, await platform.Vault.RetrieveAsync("bureau-alice"));
         var connect = window.FindControl<Button>("ConnectButton")!;
         try
         {

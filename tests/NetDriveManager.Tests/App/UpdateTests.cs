@@ -32,11 +32,13 @@ public sealed class UpdateGuardTests
     }
 }
 
+[Collection("config")]
 public sealed class UpdateServiceTests
 {
     [Fact]
     public async Task A_build_Velopack_did_not_install_says_so_and_finds_nothing()
     {
+        TestEnvironment.Init(); // CheckAsync écrit dans le journal, à côté de la configuration
         var feed = Directory.CreateTempSubdirectory("feed-").FullName;
         var updater = new UpdateService(feed, beta: false);
         Assert.False(updater.IsInstalled);
