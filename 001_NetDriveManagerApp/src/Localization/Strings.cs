@@ -28,7 +28,7 @@ internal static class Strings
         ["Main_FixAll"] = ("Tout corriger", "Fix all"),
         ["Main_ReconnectAll"] = ("Tout reconnecter", "Reconnect all"),
         ["Main_VersionTooltip"] = ("Voir les nouveautés", "See what's new"),
-        ["Main_DevelopedBy"] = ("Développé par", "Developed by"),
+        ["Main_DevelopedBy"] = (" · développé par ", " · developed by "),
         ["Main_EmptyTitle"] = ("Aucun lecteur configuré", "No drive set up yet"),
         ["Main_EmptyHint"] = ("Ouvrez les réglages pour ajouter votre premier lecteur réseau.", "Open the settings to add your first network drive."),
         ["Main_ChangelogTitle"] = ("Nouveautés", "What's new"),
@@ -48,7 +48,6 @@ internal static class Strings
         ["Msg_FixingConflicts"] = ("Correction des conflits de compte…", "Fixing account conflicts…"),
         ["Msg_ConnectingDrive"] = ("Connexion de « {0} »…", "Connecting \"{0}\"…"),
         ["Msg_DriveConnected"] = ("« {0} » est connecté.", "\"{0}\" is connected."),
-        ["Msg_DriveConnectFailed"] = ("Échec de la connexion : {0}", "Connection failed: {0}"),
         ["Msg_DisconnectingDrive"] = ("Déconnexion de « {0} »…", "Disconnecting \"{0}\"…"),
         ["Msg_DriveDisconnected"] = ("« {0} » est déconnecté.", "\"{0}\" is disconnected."),
         ["Msg_AutostartOn"] = ("Activé", "On"),
@@ -337,6 +336,7 @@ internal static class Strings
         ["Onboarding_Finish"] = ("Terminer", "Finish"),
 
         // --- Icône de notification ---
+        ["Msg_DriveConnectFailed"] = ("Échec de la connexion : {0}", "Connection failed: {0}"),
         ["Tray_Open"] = ("Ouvrir", "Open"),
         ["Tray_ReconnectAll"] = ("Tout reconnecter", "Reconnect all"),
         ["Tray_Quit"] = ("Quitter", "Quit"),

@@ -100,7 +100,7 @@ public sealed partial class MainWindow : Window
             {
                 _connectAttempt = attempt;
                 UpdateHero();
-                await orchestrator.ConnectAllAsync(config.Targets, config.Credentials);
+                RememberResults(await orchestrator.ConnectAllAsync(config.Targets, config.Credentials));
                 await RefreshAsync();
 
                 // The rows are refreshed first, so this reads the state left by the pass that just
@@ -117,11 +117,16 @@ public sealed partial class MainWindow : Window
             await RefreshAsync();
             bool allConnected = _rows.All(r => r.IsConnected);
             WarningBanner.IsVisible = !allConnected;
-            if (!allConnected) WarningText.Text = Tr("Msg_SomeDrivesFailed");
+            if (!allConnected) UpdateWarningText();
 
             StatusText.Text = string.Empty;
         }
     }
+
+    /// <summary>Le message général, puis chaque lecteur en échec nommé avec sa raison.</summary>
+    private void UpdateWarningText()
+        => WarningText.Text = string.Join("\n", _rows.Where(r => !r.IsConnected && _failures.ContainsKey(r.Id))
+            .Select(r => Tr("Notify_DriveFailed", r.Label, _failures[r.Id])).Prepend(Tr("Msg_SomeDrivesFailed")));
 
     private async void OnConfigBack()
     {

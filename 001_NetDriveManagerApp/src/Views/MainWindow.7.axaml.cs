@@ -17,10 +17,11 @@ public sealed partial class MainWindow : Window
     /// </summary>
     private static Control BuildStatusRow()
     {
-        // The fixed 150-pixel label column keeps every pill starting at the same x across rows.
+        // The fixed 210-pixel label column keeps every pill starting at the same x across rows, and
+        // fits the longest label (« Partage de fichiers (port 445) »).
         var row = new Grid
         {
-            ColumnDefinitions = new ColumnDefinitions("150,*"),
+            ColumnDefinitions = new ColumnDefinitions("210,*"),
             Margin = new Thickness(0, 2, 0, 2)
         };
 

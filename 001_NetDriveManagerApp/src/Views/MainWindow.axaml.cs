@@ -25,6 +25,8 @@ public sealed partial class MainWindow : Window
     private int _connectAttempt;
     private int _connectMax;
     private WindowNotificationManager? _notify;
+    /// <summary>Dernier échec de connexion par lecteur (id → message) : la carte affiche « Échec » et la raison.</summary>
+    private readonly Dictionary<string, string> _failures = new();
 
     /// <summary>Diagnostic : permet de simuler les états de montage sans montage réel.</summary>
     internal static Func<MountTarget, MountState>? StateOverride;
@@ -310,6 +312,9 @@ public sealed partial class MainWindow : Window
             _targets[target.Id] = target;
             // StateOverride est un hook de diagnostic : on ne probe que quand il n'y a PAS d'override.
             var state = StateOverride is { } ov ? ov(target) : await _platform.Mounter.ProbeAsync(target);
+            // Un lecteur resté démonté après un échec de connexion s'affiche « Échec », pas « Déconnecté ».
+            if (state == MountState.Connected) _failures.Remove(target.Id);
+            else if (state == MountState.Disconnected && _failures.ContainsKey(target.Id)) state = MountState.Failed;
 
             // Conflit de montage : un *autre* compte a déjà ouvert cette ressource
             // (une autre auth écrase la nôtre). Vérifié seulement hors connexion en
@@ -337,7 +342,7 @@ public sealed partial class MainWindow : Window
                     }
                 }
             }
-            _rows.Add(new DriveRow(target, state, _connecting, conflictUser, expectedUser));
+            _rows.Add(new DriveRow(target, state, _connecting, conflictUser, expectedUser, _failures.GetValueOrDefault(target.Id)));
         }
 
         // Masquer le bandeau d'avertissement one-shot dès que tous les lecteurs sont
@@ -462,12 +467,14 @@ public sealed partial class MainWindow : Window
         var config = await new ConfigStore(ConfigStore.DefaultPath()).LoadAsync();
         var result = await _platform.CreateOrchestrator()
             .ConnectAsync(target, config.Credentials, silentOnly: true);
+        RememberResults([result]);
         StatusText.Text = result.Message;
         Toast(result.Ok
             ? Tr("Msg_DriveConnected", target.Label)
             : Tr("Msg_DriveConnectFailed", result.Message),
             result.Ok ? NotificationType.Success : NotificationType.Error);
         await RefreshAsync();
+        if (WarningBanner.IsVisible) UpdateWarningText();
     }
 
     /// <summary>Corrige un conflit de compte : remonte le lecteur sous le bon compte.</summary>
@@ -479,6 +486,8 @@ public sealed partial class MainWindow : Window
         }
 
         AppLog.Info($"Correction de conflit : remontage de « {target.Label} » avec le compte configuré.");
+        // Un partage déjà monté n'est pas remonté : démonter d'abord celui de l'autre compte.
+        await _platform.Mounter.UnmountAsync(target);
         // ConnectOneAsync affiche déjà le résultat en ligne d'état.
         await ConnectOneAsync(id);
     }
@@ -534,6 +543,7 @@ public sealed partial class MainWindow : Window
 
         StatusText.Text = Tr("Msg_DisconnectingDrive", target.Label);
         var result = await _platform.Mounter.UnmountAsync(target);
+        _failures.Remove(id);
         AppLog.Info($"Déconnexion de « {target.Label} » : {result.Message}");
         StatusText.Text = result.Message;
         Toast(Tr("Msg_DriveDisconnected", target.Label));
@@ -542,6 +552,16 @@ public sealed partial class MainWindow : Window
 
     private async void OnConnectClick(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
         => await ConnectAllAsync();
+
+    /// <summary>Retient le dernier échec de chaque lecteur ; une réussite l'efface.</summary>
+    private void RememberResults(IEnumerable<MountResult> results)
+    {
+        foreach (var r in results)
+        {
+            if (r.Ok) _failures.Remove(r.Target.Id);
+            else _failures[r.Target.Id] = r.Message;
+        }
+    }
 
     private static string Tr(string key) => Localizer.Instance[key];
 

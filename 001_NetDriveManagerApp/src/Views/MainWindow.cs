@@ -31,7 +31,7 @@ public sealed partial class MainWindow : Window
         /// Precedence is in-flight request, then account conflict, then plain state. Each earlier
         /// branch returns before the later ones run.
         /// </summary>
-        public DriveRow(MountTarget target, MountState state, bool connecting = false, string? conflictUser = null, string? expectedUser = null)
+        public DriveRow(MountTarget target, MountState state, bool connecting = false, string? conflictUser = null, string? expectedUser = null, string? failure = null)
         {
             Id = target.Id;
             Label = target.Label;
@@ -86,7 +86,8 @@ public sealed partial class MainWindow : Window
             // The switch's default arm covers Disconnected and any other state value, shown gray
             // with the close icon.
             IconData = Geo(iconKey);
-            ActionHint = IsConnected ? Tr("Msg_RowHintOpen") : Tr("Msg_RowHintConnect");
+            // Un lecteur en échec donne la raison (infobulle et nom accessible).
+            ActionHint = IsConnected ? Tr("Msg_RowHintOpen") : state == MountState.Failed && failure is not null ? failure : Tr("Msg_RowHintConnect");
         }
 
         /// <summary>Identificador estable de la unidad (MountTarget.Id).</summary>

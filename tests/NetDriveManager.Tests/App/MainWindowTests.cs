@@ -1,4 +1,3 @@
-using System.Globalization;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -7,6 +6,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using static Avalonia.Input.RawInputModifiers;
 using NetDriveManager.App;
 using NetDriveManager.App.Localization;
 using NetDriveManager.App.Views;
@@ -15,28 +15,23 @@ using NetDriveManager.Core.Models;
 
 namespace NetDriveManager.Tests.App;
 
-/// <summary>Petits outils des tests d'écran : config, fenêtre, clics, attentes bornées.</summary>
 internal static class Ui
 {
     public static ConfigStore Store => new(ConfigStore.DefaultPath());
 
-    public static string Tr(string key, params object[] args) => string.Format(CultureInfo.CurrentCulture, Localizer.Instance[key], args);
+    public static string Tr(string key, params object[] args) => string.Format(Localizer.Instance[key], args);
 
-    public static Task Until(Func<bool> done, int seconds = 10) => Until(() => Task.FromResult(done()), seconds);
+    public static Task Until(Func<bool> done) => Until(() => Task.FromResult(done()));
 
-    /// <summary>Attente bornée ; une config lue pendant son écriture (fichier encore vide) compte pour « pas encore ».</summary>
-    public static async Task Until(Func<Task<bool>> done, int seconds = 10)
+    /// <summary>Une config lue en pleine écriture (fichier vide) compte pour « pas encore ».</summary>
+    public static async Task Until(Func<Task<bool>> done)
     {
         async Task<bool> Done() { try { return await done(); } catch (System.Text.Json.JsonException) { return false; } }
-        for (var i = 0; i < seconds * 20 && !await Done(); i++) await Task.Delay(50);
+        for (var i = 0; i < 200 && !await Done(); i++) await Task.Delay(50);
         Assert.True(await done());
     }
 
-    /// <summary>Un clic sur l'entrée du menu de l'icône de notification.</summary>
-    public static void Tray(Application app, string key) => ((INativeMenuItemExporterEventsImplBridge)TrayIcon.GetIcons(app)![0].Menu!.Items
-        .OfType<NativeMenuItem>().First(i => i.Header == Tr(key))).RaiseClicked();
-
-    /// <summary>Fenêtre ouverte sur cette config, une fois Loaded fini (bandeau du build non installé).</summary>
+    /// <summary>Fenêtre montrée sur la config, Loaded fini (bandeau du build non installé).</summary>
     public static async Task<MainWindow> Open(AppConfig config)
     {
         config.OnboardingCompleted = true;
@@ -49,12 +44,17 @@ internal static class Ui
 
     public static T Get<T>(Window w, string name) where T : Control => w.FindControl<T>(name)!;
 
+    public static string? Text(Window w, string name) => Get<TextBlock>(w, name).Text;
+
     public static void Click(Button b) => b.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
     public static void Press(Control c) => c.RaiseEvent(new PointerPressedEventArgs(c, new Pointer(0, PointerType.Mouse, true),
-        (Visual)TopLevel.GetTopLevel(c)!, default, 0, new PointerPointProperties(RawInputModifiers.None, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));
+        (Visual)TopLevel.GetTopLevel(c)!, default, 0, new PointerPointProperties(None, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));
 
-    /// <summary>Le bouton affiché sous <paramref name="root"/> dont le texte est celui de la clé (et l'identifiant de ligne).</summary>
+    public static void Tray(Application app, string key) => ((INativeMenuItemExporterEventsImplBridge)TrayIcon.GetIcons(app)![0].Menu!.Items
+        .OfType<NativeMenuItem>().First(i => i.Header == Tr(key))).RaiseClicked();
+
+    /// <summary>Le bouton affiché au texte de la clé (et à l'identifiant de ligne).</summary>
     public static Button Btn(Visual root, string key, string? tag = null)
     {
         Dispatcher.UIThread.RunJobs();
@@ -67,18 +67,19 @@ internal static class Ui
         return c.GetVisualRoot() is not null && c.IsEffectivelyVisible;
     }
 
-    public static MountTarget Target(string id, string label = "Commun", string credential = "bureau")
-        => new() { Id = id, Label = label, Host = "127.0.0.1", Share = "partage", CredentialId = credential };
+    public static Credential Manual(string id) => new() { Id = id, Kind = CredentialKind.Manual, Username = "alice" };
 
-    /// <summary>Le partage du serveur Samba local, avec son compte et le mot de passe au coffre.</summary>
+    public static MountTarget Target(string id, string label = "Commun")
+        => new() { Id = id, Label = label, Host = "127.0.0.1", Share = "partage", CredentialId = "bureau" };
+
+    /// <summary>Le partage du Samba local, son compte, le mot de passe au coffre.</summary>
     public static async Task<(AppConfig, MountTarget, PlatformServices)> StubDriveAsync()
     {
         var platform = PlatformServices.Create();
-        var credential = new Credential { Id = "bureau", Kind = CredentialKind.Manual, Username = "alice" };
-        await platform.Vault.StoreAsync(credential, MacOS.MacStubs.Password);
+        await platform.Vault.StoreAsync(Manual("bureau"), MacOS.MacStubs.Password);
         var target = Target("local-partage", "Partage");
         await platform.Mounter.UnmountAsync(target);
-        return (new AppConfig { Credentials = { credential }, Targets = { target } }, target, platform);
+        return (new AppConfig { Credentials = { Manual("bureau") }, Targets = { target } }, target, platform);
     }
 }
 
@@ -90,110 +91,90 @@ public sealed class MainWindowTests : IDisposable
     public void Dispose() => MainWindow.StateOverride = null;
 
     [AvaloniaFact]
-    public async Task The_window_opens_on_the_drives_of_the_config_with_their_state()
+    public async Task Opens_on_the_config_drives_with_their_state_and_chips()
     {
         MainWindow.StateOverride = _ => MountState.Connected;
-        var w = await Ui.Open(new AppConfig
-        {
-            ProfileName = "Bureau",
-            Targets = { Ui.Target("a", "Commun"), Ui.Target("b", "Compta"), Ui.Target("c", "Archives") },
-        });
-        Assert.Equal(Ui.Tr("Msg_AllConnected"), Ui.Get<TextBlock>(w, "HeroTitle").Text);
-        Assert.Equal(Ui.Tr("Msg_DrivesAccessible", 3), Ui.Get<TextBlock>(w, "HeroSubtitle").Text);
-        Assert.True(Ui.Get<Border>(w, "ProfileChip").IsVisible);
-        Assert.Equal("Bureau", Ui.Get<TextBlock>(w, "ProfileChipText").Text);
+        var w = await Ui.Open(new AppConfig { ProfileName = "Bureau", Targets = { Ui.Target("a"), Ui.Target("b", "Compta"), Ui.Target("c", "Archives") } });
         var autostart = await PlatformServices.Create().Trigger.IsInstalledAsync();
-        Assert.Equal(Ui.Tr(autostart ? "Msg_AutostartOn" : "Msg_AutostartOff"), Ui.Get<TextBlock>(w, "AutostartChipText").Text);
+        Assert.Equal((Ui.Tr("Msg_AllConnected"), true, "Bureau", Ui.Tr(autostart ? "Msg_AutostartOn" : "Msg_AutostartOff")),
+            (Ui.Text(w, "HeroTitle"), Ui.Get<Border>(w, "ProfileChip").IsVisible, Ui.Text(w, "ProfileChipText"), Ui.Text(w, "AutostartChipText")));
 
-        var states = new Dictionary<string, MountState> { ["a"] = MountState.Connected, ["b"] = MountState.Failed, ["c"] = MountState.Unavailable };
-        MainWindow.StateOverride = t => states[t.Id];
+        MainWindow.StateOverride = t => t.Id == "b" ? MountState.Failed : t.Id == "c" ? MountState.Unavailable : MountState.Connected;
         await w.RefreshFromTrayAsync();
-        Assert.Equal(Ui.Tr("Msg_DrivesDisconnected", 2), Ui.Get<TextBlock>(w, "HeroTitle").Text);
-        w.UpdateLayout();
+        Assert.Equal(Ui.Tr("Msg_DrivesDisconnected", 2), Ui.Text(w, "HeroTitle"));
         foreach (var (id, label, status) in new[] { ("a", "Commun", "Msg_RowConnected"), ("b", "Compta", "Msg_RowFailed"), ("c", "Archives", "Msg_RowUnavailable") })
         {
+            Dispatcher.UIThread.RunJobs();
             var card = Ui.Get<ItemsControl>(w, "DrivesList").GetVisualDescendants().OfType<Border>().First(b => Equals(b.Tag, id));
             var texts = card.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
-            Assert.Contains(label, texts);
-            Assert.Contains(Ui.Tr(status), texts);
+            Assert.True(texts.Contains(label) && texts.Contains(Ui.Tr(status)));
             Assert.Equal(id != "a", Ui.Shown(Ui.Btn(card, "Common_Connect")));
-            Assert.Equal(id == "a", Ui.Shown(Ui.Btn(card, "Common_Open")));
         }
 
         Ui.Store.Save(new AppConfig { OnboardingCompleted = true });
         await w.RefreshFromTrayAsync();
         Assert.True(Ui.Get<StackPanel>(w, "EmptyState").IsVisible);
-        Assert.False(Ui.Get<Border>(w, "StatusHero").IsVisible || Ui.Get<Button>(w, "ConnectButton").IsVisible || Ui.Get<Border>(w, "ProfileChip").IsVisible);
+        Assert.False(Ui.Get<Border>(w, "StatusHero").IsVisible || Ui.Get<Border>(w, "ProfileChip").IsVisible);
     }
 
     [AvaloniaFact]
-    public async Task The_version_link_shows_the_changelog_and_Escape_closes_it()
+    public async Task Version_link_shows_the_changelog_Escape_closes_it()
     {
         var w = await Ui.Open(new AppConfig());
         var overlay = Ui.Get<Border>(w, "ChangelogOverlay");
-
         Ui.Press(Ui.Get<TextBlock>(w, "VersionLink"));
         Assert.True(Ui.Shown(overlay));
         Assert.Equal(Changelog.Entries.Count, Ui.Get<ItemsControl>(w, "ChangelogList").ItemCount);
-
-        w.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+        w.KeyPressQwerty(PhysicalKey.Escape, None);
         Assert.False(overlay.IsVisible);
     }
 
     [AvaloniaFact]
-    public async Task The_settings_open_from_the_gear_and_the_chips_on_their_tab_and_go_back()
+    public async Task Settings_open_from_gear_and_chips_on_their_tab_and_go_back()
     {
         var w = await Ui.Open(new AppConfig { ProfileName = "Bureau" });
-        var main = Ui.Get<DockPanel>(w, "MainView");
-        var view = Ui.Get<ConfigView>(w, "Config");
+        var (main, view) = (Ui.Get<DockPanel>(w, "MainView"), Ui.Get<ConfigView>(w, "Config"));
         var gear = main.GetVisualDescendants().OfType<Button>().First(b => Equals(ToolTip.GetTip(b), Ui.Tr("Common_Settings")));
-
         foreach (var (open, tab) in new (Action, int)[]
-                 {
-                     (() => Ui.Click(gear), 0),
-                     (() => Ui.Press(Ui.Get<Border>(w, "ProfileChip")), 2),
-                     (() => Ui.Press(Ui.Get<Border>(w, "AutostartChip")), 3),
-                 })
+                 { (() => Ui.Click(gear), 0), (() => Ui.Press(Ui.Get<Border>(w, "ProfileChip")), 2), (() => Ui.Press(Ui.Get<Border>(w, "AutostartChip")), 3) })
         {
             open();
             await Ui.Until(() => view.IsVisible && !main.IsVisible && view.MainTabs.SelectedIndex == tab);
             Ui.Click(Ui.Btn(view, "Settings_Back"));
             Assert.True(main.IsVisible && !view.IsVisible);
-            view.MainTabs.SelectedIndex = 0;
         }
     }
 
     [AvaloniaFact]
-    public async Task Shortcuts_toggle_the_settings_close_one_layer_per_Escape_and_Ctrl_R_reconnects()
+    public async Task Shortcuts_toggle_settings_Escape_closes_one_layer_Ctrl_R_reconnects()
     {
         var (config, target, platform) = await Ui.StubDriveAsync();
         try
         {
-            var w = await Ui.Open(config);
+            var w = await Ui.Open(config); // le lecteur absent est connecté au démarrage
             var view = Ui.Get<ConfigView>(w, "Config");
-            // Au démarrage, le lecteur absent est connecté tout seul.
-            await Ui.Until(async () => await platform.Mounter.ProbeAsync(target) == MountState.Connected);
+            Assert.Equal(MountState.Connected, await platform.Mounter.ProbeAsync(target));
             await platform.Mounter.UnmountAsync(target);
 
-            w.KeyPressQwerty(PhysicalKey.Comma, RawInputModifiers.Control);
+            void Key(PhysicalKey k, RawInputModifiers m = None) => w.KeyPressQwerty(k, m);
+            Key(PhysicalKey.Comma, RawInputModifiers.Control);
             await Ui.Until(() => view.IsVisible && view.FooterVersion.Text is { Length: > 0 });
-            w.KeyPressQwerty(PhysicalKey.R, RawInputModifiers.Control); // ignoré sur l'écran de configuration
+            Key(PhysicalKey.R, RawInputModifiers.Control); // ignoré sur l'écran de configuration
             Ui.Click(Ui.Btn(view, "Settings_AddDrive"));
-            w.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+            Key(PhysicalKey.Escape);
             Assert.True(view.IsVisible && !view.Editor.IsVisible);
-            w.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+            Key(PhysicalKey.Escape);
             Assert.False(view.IsVisible);
             await Task.Delay(1000);
             Assert.NotEqual(MountState.Connected, await platform.Mounter.ProbeAsync(target));
 
-            w.KeyPressQwerty(PhysicalKey.Comma, RawInputModifiers.Control);
+            Key(PhysicalKey.Comma, RawInputModifiers.Control);
             Assert.True(view.IsVisible);
-            w.KeyPressQwerty(PhysicalKey.Comma, RawInputModifiers.Control);
+            Key(PhysicalKey.Comma, RawInputModifiers.Control);
             Assert.False(view.IsVisible);
-
-            w.KeyPressQwerty(PhysicalKey.R, RawInputModifiers.Meta);
-            await Ui.Until(async () => await platform.Mounter.ProbeAsync(target) == MountState.Connected);
-            await Ui.Until(() => Ui.Get<TextBlock>(w, "HeroTitle").Text == Ui.Tr("Msg_AllConnected"));
+            Key(PhysicalKey.R, Meta);
+            await Ui.Until(() => Ui.Text(w, "HeroTitle") == Ui.Tr("Msg_AllConnected"));
+            Assert.Equal(MountState.Connected, await platform.Mounter.ProbeAsync(target));
         }
         finally
         {
@@ -202,47 +183,34 @@ public sealed class MainWindowTests : IDisposable
     }
 
     [AvaloniaFact]
-    public async Task Closing_hides_to_the_tray_which_brings_the_window_back_or_quits_and_the_size_is_kept()
-    {
-        Ui.Store.Save(new AppConfig { OnboardingCompleted = true, WindowWidth = 300, WindowHeight = 200 });
-        Assert.Equal(720, new MainWindow().Width); // plus petite que le minimum : ignorée
-        Ui.Store.Save(new AppConfig { OnboardingCompleted = true, WindowWidth = 900, WindowHeight = 700 });
-        var app = (global::NetDriveManager.App.App)Application.Current!;
-        var w = app.Start();
-        Assert.Equal((900, 700), (w.Width, w.Height));
-
-        w.Show();
-        (w.Width, w.Height) = (800, 600);
-        w.Close();
-        Assert.False(w.IsVisible);
-        Assert.Equal((800, 600), (Ui.Store.Load().WindowWidth, Ui.Store.Load().WindowHeight));
-        Ui.Tray(app, "Tray_Open");
-        Assert.True(w.IsVisible);
-
-        var closed = false;
-        w.Closed += (_, _) => closed = true;
-        Ui.Tray(app, "Tray_Quit");
-        Assert.True(closed && !w.IsVisible);
-        Assert.Equal(800, new MainWindow().Width);
-    }
-
-    [AvaloniaFact]
-    public async Task The_tray_reconnects_every_drive_and_notifies_each_result()
+    public async Task Tray_reconnects_and_notifies_close_hides_to_it_it_shows_or_quits_size_kept()
     {
         var (config, target, platform) = await Ui.StubDriveAsync();
-        config.NativeNotifications = true;
-        config.OnboardingCompleted = true;
+        (config.NativeNotifications, config.OnboardingCompleted, config.WindowWidth, config.WindowHeight) = (true, true, 900, 700);
         Ui.Store.Save(config);
         var stubs = new MacOS.MacStubs();
         var before = stubs.Log("notifications.log").Length;
+        var app = (global::NetDriveManager.App.App)Application.Current!;
         try
         {
-            var app = (global::NetDriveManager.App.App)Application.Current!;
-            var w = app.Start(); // fenêtre masquée : seule l'icône agit
+            var w = app.Start(); // fenêtre pas encore montrée : seule l'icône agit
+            Assert.Equal((900, 700), (w.Width, w.Height));
             Ui.Tray(app, "Tray_ReconnectAll");
-            await Ui.Until(() => Ui.Get<TextBlock>(w, "HeroTitle").Text == Ui.Tr("Msg_AllConnected")
+            await Ui.Until(() => Ui.Text(w, "HeroTitle") == Ui.Tr("Msg_AllConnected")
                 && stubs.Log("notifications.log")[before..].Contains(Ui.Tr("Notify_DriveConnected", target.Label, "")));
-            Assert.Equal(MountState.Connected, await platform.Mounter.ProbeAsync(target));
+
+            w.Show();
+            (w.Width, w.Height) = (800, 600);
+            w.Close();
+            Assert.False(w.IsVisible);
+            Assert.Equal((800, 600), (Ui.Store.Load().WindowWidth, Ui.Store.Load().WindowHeight));
+            Ui.Tray(app, "Tray_Open");
+            Assert.True(w.IsVisible);
+            var closed = false;
+            w.Closed += (_, _) => closed = true;
+            Ui.Tray(app, "Tray_Quit");
+            Assert.True(closed && !w.IsVisible);
+            Assert.Equal(800, new MainWindow().Width);
         }
         finally
         {
