@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Data;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
@@ -52,7 +53,9 @@ public partial class App : Application
     {
         NativeMenuItem Item(string key, EventHandler onClick)
         {
-            var item = new NativeMenuItem(Localizer.Instance[key]);
+            // Liée à la langue : le menu suit un changement fait dans les réglages.
+            var item = new NativeMenuItem();
+            item.Bind(NativeMenuItem.HeaderProperty, (IBinding)new TrExtension(key).ProvideValue(null!));
             item.Click += onClick;
             return item;
         }

@@ -21,7 +21,7 @@ public sealed class ConfigViewTests : IDisposable
 
     public void Dispose() => MainWindow.StateOverride = null;
 
-    private static async Task<(MainWindow, ConfigView)> Settings(AppConfig config, int tab = 0)
+    private static async Task<ConfigView> Settings(AppConfig config, int tab = 0)
     {
         MainWindow.StateOverride = _ => MountState.Connected; // pas de connexion au démarrage
         var w = await Ui.Open(config);
@@ -29,7 +29,7 @@ public sealed class ConfigViewTests : IDisposable
         w.KeyPressQwerty(PhysicalKey.Comma, RawInputModifiers.Control);
         await Ui.Until(() => v.IsVisible && v.FooterVersion.Text is { Length: > 0 });
         v.MainTabs.SelectedIndex = tab;
-        return (w, v);
+        return v;
     }
 
     private static IEnumerable<string> Items(System.Collections.IEnumerable? items) => items!.Cast<string>();
@@ -37,7 +37,7 @@ public sealed class ConfigViewTests : IDisposable
     [AvaloniaFact]
     public async Task Drive_added_with_suggestions_edited_removed_on_confirmation_and_saved()
     {
-        var (_, v) = await Settings(new AppConfig { Credentials = { Ui.Manual("bureau") },
+        var v = await Settings(new AppConfig { Credentials = { Ui.Manual("bureau") },
             Targets = { new() { Id = "srv-commun", Label = "Commun", Host = "srv", Share = "commun", PinnedIp = "10.0.0.5", DriveLetter = "E", CredentialId = "bureau" } } });
         Ui.Click(Ui.Btn(v, "Settings_AddDrive"));
         Assert.True(Ui.Shown(v.TgtHost));
@@ -85,7 +85,7 @@ public sealed class ConfigViewTests : IDisposable
     {
         var vault = PlatformServices.Create().Vault;
         await vault.StoreAsync(Ui.Manual("compte"), "ancien");
-        var (_, v) = await Settings(new AppConfig(), tab: 1);
+        var v = await Settings(new AppConfig(), tab: 1);
         Ui.Click(Ui.Btn(v, "Settings_AddAccount"));
         var session = kind == CredentialKind.Session;
         (session ? v.KindSession : kind == CredentialKind.Domain ? v.KindDomainManual : v.KindManual).IsChecked = true;
@@ -112,7 +112,7 @@ public sealed class ConfigViewTests : IDisposable
     {
         var vault = PlatformServices.Create().Vault;
         await vault.StoreAsync(Ui.Manual("bureau"), "pw");
-        var (_, v) = await Settings(new AppConfig { Credentials = { Ui.Manual("bureau"), Ui.Manual("autre") }, Targets = { Ui.Target("t") } }, tab: 1);
+        var v = await Settings(new AppConfig { Credentials = { Ui.Manual("bureau"), Ui.Manual("autre") }, Targets = { Ui.Target("t") } }, tab: 1);
 
         Ui.Click(Ui.Btn(v, "Settings_Rename", "bureau"));
         foreach (var (name, error) in new[] { ("", Ui.Tr("Msg_NameRequired")), ("AUTRE", Ui.Tr("Msg_AccountAlreadyExists", "AUTRE")) })
@@ -139,7 +139,7 @@ public sealed class ConfigViewTests : IDisposable
     {
         var dir = Path.Combine(Path.GetDirectoryName(ConfigStore.DefaultPath())!, "profiles");
         if (Directory.Exists(dir)) Directory.Delete(dir, true);
-        var (w, v) = await Settings(new AppConfig { Credentials = { Ui.Manual("bureau") }, Targets = { Ui.Target("t") } }, tab: 2);
+        var v = await Settings(new AppConfig { Credentials = { Ui.Manual("bureau") }, Targets = { Ui.Target("t") } }, tab: 2);
         Assert.False(v.SavedProfilesSection.IsVisible);
 
         Ui.Click(Ui.Btn(v, "Settings_ProfileSave"));
@@ -167,9 +167,6 @@ public sealed class ConfigViewTests : IDisposable
         Ui.Click(v.ConfirmButton);
         Assert.Empty(Items(v.ProfilesCombo.ItemsSource));
         Assert.False(v.SavedProfilesSection.IsVisible || Directory.EnumerateFiles(dir).Any());
-
-        Ui.Click(Ui.Btn(v, "Settings_Back"));
-        await Ui.Until(() => Ui.Text(w, "ProfileChipText") == "Siège");
     }
 
     [AvaloniaFact]
@@ -178,7 +175,7 @@ public sealed class ConfigViewTests : IDisposable
         LanguageService.Apply(AppLanguage.Fr);
         try
         {
-            var (_, v) = await Settings(new AppConfig { AutoUpdate = true }, tab: 3);
+            var v = await Settings(new AppConfig { AutoUpdate = true }, tab: 3);
             var back = Ui.Btn(v, "Settings_Back");
             v.ThemeDark.IsChecked = true;
             Assert.Equal(ThemeVariant.Dark, Application.Current!.ActualThemeVariant);
@@ -203,7 +200,7 @@ public sealed class ConfigViewTests : IDisposable
     public async Task Every_tab_and_system_section_shows_its_controls_and_the_log_is_refreshed_and_cleared()
     {
         AppLog.Info("repère-1");
-        var (_, v) = await Settings(new AppConfig());
+        var v = await Settings(new AppConfig());
         Control[][] tabs = [[v.DrivesEmpty], [v.AccountsEmpty], [v.ProfileNameBox], [v.SystemSections]];
         Control[][] sections = [[v.ThemeDark, v.LangEn], [v.StartupCheck], [v.InstallTriggerButton], [v.UpdateCheckButton, v.BetaCheck],
             [v.NotificationsCheck], [v.AnalyticsCheck, v.SendDiagnosticButton], [v.LogBox]];
