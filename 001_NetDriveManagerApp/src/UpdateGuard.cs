@@ -10,7 +10,7 @@ namespace NetDriveManager.App;
 /// </summary>
 public static class UpdateGuard
 {
-    private static string FilePath => Path.Combine(Path.GetDirectoryName(ConfigStore.DefaultPath())!, "update-attempt.txt");
+    private static string FilePath => Path.Combine(ConfigStore.DataDirectory(), "update-attempt.txt");
 
     /// <summary>Oublie la tentative dès que la version en cours l'a atteinte (ou dépassée).</summary>
     public static void ClearIfReached(string current)

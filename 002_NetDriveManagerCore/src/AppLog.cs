@@ -5,7 +5,7 @@ public static class AppLog
 {
     private static readonly object Gate = new();
 
-    public static string LogFilePath => Path.Combine(Path.GetDirectoryName(ConfigStore.DefaultPath())!, "netdrivemanager.log");
+    public static string LogFilePath => Path.Combine(ConfigStore.DataDirectory(), "netdrivemanager.log");
 
     public static void Info(string message) => Write("INFO", message);
     public static void Warn(string message) => Write("WARN", message);

@@ -20,6 +20,9 @@ public sealed class ConfigStore(string path)
         => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify),
                                   "NetDriveManager", "config.json");
 
+    /// <summary>Le dossier de la configuration, où vivent aussi le journal, les profils et les sauvegardes.</summary>
+    public static string DataDirectory() => System.IO.Path.GetDirectoryName(DefaultPath())!;
+
     public AppConfig Load()
         => File.Exists(Path) ? JsonSerializer.Deserialize<AppConfig>(File.ReadAllText(Path), Json) ?? new AppConfig() : new AppConfig();
 

@@ -27,7 +27,7 @@ public static class HostsFile
     }
 
     /// <summary>Le contenu avec l'entrée <paramref name="ip"/> → <paramref name="host"/> marquée,
-    /// à la place d'une ancienne entrée de l'appli pour ce nom. Les entrées d'ailleurs restent.</summary>
+    /// à la place d'une ancienne entrée de l'appli pour ce nom. Les entrées d'ailleurs restent, après elle.</summary>
     public static string WithEntry(string content, string ip, string host)
     {
         var newline = content.Contains("\r\n") ? "\r\n" : "\n";
@@ -35,7 +35,9 @@ public static class HostsFile
         lines.RemoveAll(l => l.Contains(Marker, StringComparison.Ordinal)
                              && Lookup(l, host).Source == HostsMappingSource.Managed);
         while (lines.Count > 0 && lines[^1].Length == 0) lines.RemoveAt(lines.Count - 1);
-        lines.Add($"{ip}\t{host}\t{Marker}");
+        // Avant une entrée d'ailleurs pour ce nom : la première correspondance du fichier l'emporte.
+        var first = lines.FindIndex(l => Lookup(l, host).Source != HostsMappingSource.None);
+        lines.Insert(first >= 0 ? first : lines.Count, $"{ip}\t{host}\t{Marker}");
         return string.Join(newline, lines) + newline;
     }
 }

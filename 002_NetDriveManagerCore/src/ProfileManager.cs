@@ -10,7 +10,7 @@ namespace NetDriveManager.Core;
 public sealed class ProfileManager(string? directory = null)
 {
     private readonly string _directory = directory
-        ?? Path.Combine(Path.GetDirectoryName(ConfigStore.DefaultPath())!, "profiles");
+        ?? Path.Combine(ConfigStore.DataDirectory(), "profiles");
 
     private List<string> _names = new();
 

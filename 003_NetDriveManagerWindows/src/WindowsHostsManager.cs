@@ -24,7 +24,7 @@ public sealed class WindowsHostsManager : IHostsManager
     public async Task AddEntryElevatedAsync(string ip, string host, CancellationToken cancellationToken)
     {
         var content = await ReadAsync();
-        var backup = Path.Combine(Path.GetDirectoryName(ConfigStore.DefaultPath())!, $"hosts.{DateTime.Now:yyyyMMdd-HHmmss}.bak");
+        var backup = Path.Combine(ConfigStore.DataDirectory(), $"hosts.{DateTime.Now:yyyyMMdd-HHmmss}.bak");
         Directory.CreateDirectory(Path.GetDirectoryName(backup)!);
         await File.WriteAllTextAsync(backup, content, cancellationToken);
         LastBackupPath = backup;

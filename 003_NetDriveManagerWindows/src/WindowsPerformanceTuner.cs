@@ -20,7 +20,7 @@ public sealed class WindowsPerformanceTuner : IPerformanceTuner
 
     [SupportedOSPlatform("windows")]
     public WindowsPerformanceTuner(string? backupPath = null)
-        => _backupPath = backupPath ?? Path.Combine(Path.GetDirectoryName(ConfigStore.DefaultPath())!, "performance-backup.json");
+        => _backupPath = backupPath ?? Path.Combine(ConfigStore.DataDirectory(), "performance-backup.json");
 
     public bool IsSupported => true;
 

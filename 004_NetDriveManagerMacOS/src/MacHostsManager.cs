@@ -17,7 +17,7 @@ public sealed class MacHostsManager(string hostsPath = "/etc/hosts") : IHostsMan
         var content = await ReadAsync();
         cancellationToken.ThrowIfCancellationRequested();
 
-        var backupDir = Path.Combine(Path.GetDirectoryName(ConfigStore.DefaultPath())!, "hosts-backups");
+        var backupDir = Path.Combine(ConfigStore.DataDirectory(), "hosts-backups");
         Directory.CreateDirectory(backupDir);
         var backup = Path.Combine(backupDir, $"hosts-{DateTime.Now:yyyyMMdd-HHmmss}");
         await File.WriteAllTextAsync(backup, content, cancellationToken);

@@ -10,7 +10,7 @@ public sealed class MacPerformanceTuner(string confPath = "/etc/nsmb.conf") : IP
 {
     public bool IsSupported => true;
 
-    private static string BackupPath => Path.Combine(Path.GetDirectoryName(ConfigStore.DefaultPath())!, "nsmb.conf.backup");
+    private static string BackupPath => Path.Combine(ConfigStore.DataDirectory(), "nsmb.conf.backup");
 
     public async Task<IReadOnlyList<PerformanceSetting>> GetSettingsAsync()
     {

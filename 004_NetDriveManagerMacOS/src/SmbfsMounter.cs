@@ -6,7 +6,7 @@ using NetDriveManager.Core.Models;
 namespace NetDriveManager.MacOS;
 
 /// <summary>Montage par <c>mount_smbfs</c> dans un dossier par lecteur (par défaut
-/// ~/NetDriveManager/&lt;partage&gt;) ; l'état se lit dans la sortie de <c>mount</c>.</summary>
+/// ~/NetDriveManager/&lt;id du lecteur&gt;) ; l'état se lit dans la sortie de <c>mount</c>.</summary>
 public sealed partial class SmbfsMounter(string? mountRoot = null) : IMounter
 {
     private readonly string _root = mountRoot
@@ -20,7 +20,8 @@ public sealed partial class SmbfsMounter(string? mountRoot = null) : IMounter
 
     private string MountPointOf(MountTarget target)
     {
-        var name = string.IsNullOrWhiteSpace(target.Share) ? target.Id : target.Share;
+        // Un dossier par lecteur (son id) : deux partages de même nom sur deux serveurs ne se gênent pas.
+        var name = string.IsNullOrWhiteSpace(target.Id) ? target.Share : target.Id;
         return Path.Combine(_root, name.Trim('/').Replace('/', '_'));
     }
 

@@ -125,12 +125,6 @@ public sealed partial class ConfigView : UserControl
         // Apply only works after a check has created _updater. Before any check it returns
         // silently.
         if (_updater is null) return;
-        if (!_updater.IsInstalled)
-        {
-            UpdateVersionText.Text = Tr("Msg_UpdateNeedsInstall");
-            return;
-        }
-
         // The button is re-enabled only on failure. On success it stays disabled, because the call
         // is expected to end with the app being replaced.
         UpdateApplyButton.IsEnabled = false;

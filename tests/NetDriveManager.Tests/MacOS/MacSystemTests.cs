@@ -36,9 +36,12 @@ public sealed class MacSystemTests(MacStubs stubs)
         await hosts.AddEntryElevatedAsync("10.0.0.5", "nas", CancellationToken.None);
 
         Assert.Equal(Hosts, File.ReadAllText(hosts.LastBackupPath!));
-        Assert.StartsWith(Path.GetDirectoryName(ConfigStore.DefaultPath())!, hosts.LastBackupPath);
+        Assert.StartsWith(ConfigStore.DataDirectory(), hosts.LastBackupPath);
         Assert.Equal("10.0.0.5", (await hosts.LookupAsync("nas")).CurrentIp);
         Assert.Equal(HostsMappingSource.External, (await hosts.LookupAsync("srv")).Source);
+        // Une entrée d'ailleurs pour le même nom ne masque pas celle de l'appli.
+        await hosts.AddEntryElevatedAsync("10.0.0.7", "srv", CancellationToken.None);
+        Assert.Equal(("10.0.0.7", HostsMappingSource.Managed), ((await hosts.LookupAsync("srv")).CurrentIp, (await hosts.LookupAsync("srv")).Source));
     }
 
     [Fact]

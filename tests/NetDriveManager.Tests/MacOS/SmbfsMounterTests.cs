@@ -26,7 +26,7 @@ public sealed class SmbfsMounterTests(MacStubs stubs)
         Assert.Equal(MountState.Connected, await mounter.ProbeAsync(target));
         Assert.Equal(mountedUser, await mounter.GetMountedUserAsync(target));
         await mounter.OpenAsync(target);
-        Assert.EndsWith(Path.Combine(root, "partage") + "\n", stubs.Log("opened.log"));
+        Assert.EndsWith(Path.Combine(root, target.Id) + "\n", stubs.Log("opened.log"));
         Assert.Equal(MountState.Disconnected, (await mounter.UnmountAsync(target)).State);
         Assert.Equal(MountState.Disconnected, await mounter.ProbeAsync(target));
     }
