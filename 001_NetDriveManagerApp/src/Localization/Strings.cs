@@ -142,7 +142,7 @@ internal static class Strings
         ["Settings_ThemeLight"] = ("Clair", "Light"),
         ["Settings_ThemeDark"] = ("Sombre", "Dark"),
         ["Settings_StartupCheck"] = ("Lancer l'application à l'ouverture de session", "Start the app when I sign in"),
-        ["Settings_StartupHint"] = ("L'application démarre discrètement dans la zone de notification.", "The app starts quietly in the notification area."),
+        ["Settings_StartupHint"] = ("À l'ouverture de session, la fenêtre de l'application s'ouvre et connecte les lecteurs.", "When you sign in, the app's window opens and connects your drives."),
         ["Settings_AutoRemountHint"] = ("Reconnecte vos lecteurs à chaque ouverture de session, même sans ouvrir l'application.", "Reconnects your drives every time you sign in, even without opening the app."),
         ["Settings_AutoRemountEnable"] = ("Activer le remontage automatique", "Turn on automatic reconnection"),
         ["Settings_AutoRemountDisable"] = ("Désactiver", "Turn off"),

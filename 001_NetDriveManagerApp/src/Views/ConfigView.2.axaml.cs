@@ -124,8 +124,18 @@ public sealed partial class ConfigView : UserControl
 
         // The name is set before both saves so that the profile file and the active config record
         // the same ProfileName.
+        var previous = _config.ProfileName;
         _config.ProfileName = name;
-        await _profiles.SaveAsync(name, _config).ConfigureAwait(true);
+        try
+        {
+            await _profiles.SaveAsync(name, _config).ConfigureAwait(true);
+        }
+        catch (Exception ex) when (ex is InvalidOperationException or IOException)
+        {
+            _config.ProfileName = previous;
+            ShowProfile(ex.Message);
+            return;
+        }
         await _store.SaveAsync(_config).ConfigureAwait(true);
         RefreshProfiles();
         ProfilesCombo.SelectedItem = name;

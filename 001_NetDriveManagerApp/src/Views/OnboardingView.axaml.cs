@@ -53,7 +53,7 @@ public sealed partial class OnboardingView : UserControl
 
     private void OnLanguageChanged(object? sender, RoutedEventArgs e)
     {
-        // Le bouton décoché lève aussi l'événement : seul celui qu'on coche applique la langue.
+        // Branché sur Click : le groupe est à jour (l'ancien bouton est déjà décoché).
         if (_resetting || sender is RadioButton { IsChecked: not true })
         {
             return;

@@ -144,6 +144,10 @@ public sealed class ConfigViewTests : IDisposable
 
         Ui.Click(Ui.Btn(v, "Settings_ProfileSave"));
         Assert.Equal(Ui.Tr("Msg_ProfileNameRequired"), v.ProfileMessage.Text);
+        v.ProfileNameBox.Text = "Site/B"; // refusé à l'écran, rien d'écrit
+        Ui.Click(Ui.Btn(v, "Settings_ProfileSave"));
+        await Ui.Until(() => v.ProfileMessage.Text!.Contains("« Site/B »"));
+        Assert.Null(Ui.Store.Load().ProfileName);
         v.ProfileNameBox.Text = "Bureau";
         Ui.Click(Ui.Btn(v, "Settings_ProfileSave"));
         await Ui.Until(() => v.SavedProfilesSection.IsVisible);
@@ -177,17 +181,22 @@ public sealed class ConfigViewTests : IDisposable
         {
             var v = await Settings(new AppConfig { AutoUpdate = true }, tab: 3);
             var back = Ui.Btn(v, "Settings_Back");
-            v.ThemeDark.IsChecked = true;
+            // Le bouton cliqué s'applique, pas celui qui était coché avant lui.
+            Ui.MouseClick(v.ThemeDark);
             Assert.Equal(ThemeVariant.Dark, Application.Current!.ActualThemeVariant);
-            v.LangEn.IsChecked = true;
+            Ui.MouseClick(v.ThemeLight);
+            Assert.Equal(ThemeVariant.Light, Application.Current!.ActualThemeVariant);
+            Ui.MouseClick(v.LangEn);
             Assert.Equal(Strings.All["Settings_Back"].En, back.Content);
+            Ui.MouseClick(v.LangFr);
+            Assert.Equal(Strings.All["Settings_Back"].Fr, back.Content);
             foreach (var (box, on, message) in new[] { (v.AutoUpdateCheck, false, "Msg_AutoUpdateOff"), (v.BetaCheck, true, "Msg_BetaOn"), (v.NotificationsCheck, true, "Msg_NotificationsOn") })
             {
                 Assert.NotEqual(on, box.IsChecked);
                 box.IsChecked = on;
                 await Ui.Until(() => v.StatusText.Text == Ui.Tr(message));
             }
-            Assert.True(Ui.Store.Load() is { Theme: AppTheme.Dark, Language: AppLanguage.En, AutoUpdate: false, BetaChannel: true, NativeNotifications: true });
+            Assert.True(Ui.Store.Load() is { Theme: AppTheme.Light, Language: AppLanguage.Fr, AutoUpdate: false, BetaChannel: true, NativeNotifications: true });
         }
         finally
         {

@@ -48,6 +48,16 @@ internal static class Ui
 
     public static void Click(Button b) => b.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
+    /// <summary>Un clic de souris au milieu du contrôle, comme l'utilisateur (un bouton radio se coche).</summary>
+    public static void MouseClick(Control c)
+    {
+        Dispatcher.UIThread.RunJobs();
+        var top = TopLevel.GetTopLevel(c)!;
+        var p = c.TranslatePoint(new Point(c.Bounds.Width / 2, c.Bounds.Height / 2), top)!.Value;
+        top.MouseDown(p, MouseButton.Left);
+        top.MouseUp(p, MouseButton.Left);
+    }
+
     public static void Press(Control c) => c.RaiseEvent(new PointerPressedEventArgs(c, new Pointer(0, PointerType.Mouse, true),
         (Visual)TopLevel.GetTopLevel(c)!, default, 0, new PointerPointProperties(None, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));
 
