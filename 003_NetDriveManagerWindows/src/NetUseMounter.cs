@@ -1,5 +1,7 @@
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
+using System.Text;
 using NetDriveManager.Core;
 using NetDriveManager.Core.Abstractions;
 using NetDriveManager.Core.Models;
@@ -52,11 +54,26 @@ public sealed class NetUseMounter : IMounter
             : new MountResult(target, MountState.Failed, ErrorText(result));
     }
 
-    public async Task<string?> GetMountedUserAsync(MountTarget target)
+    /// <summary>Le compte de la connexion, lu par <c>WNetGetUser</c> (le détail de <c>net use</c> ne le
+    /// donne pas) ; null sans connexion.</summary>
+    public Task<string?> GetMountedUserAsync(MountTarget target)
     {
-        var result = await NetAsync("use", ConnectionName(target));
-        return result.Ok ? MountedUser(result.StdOut) : null;
+        var name = ConnectionName(target);
+        var length = 256;
+        var user = new StringBuilder(length);
+        var error = WNetGetUser(name, user, ref length);
+        if (error == ErrorMoreData)
+        {
+            user.Capacity = length;
+            error = WNetGetUser(name, user, ref length);
+        }
+        return Task.FromResult(error == 0 ? user.ToString() : null);
     }
+
+    private const int ErrorMoreData = 234;
+
+    [DllImport("mpr.dll", EntryPoint = "WNetGetUserW", CharSet = CharSet.Unicode)]
+    private static extern int WNetGetUser(string name, StringBuilder userName, ref int length);
 
     /// <summary>La lettre du lecteur, sinon le chemin UNC monté (IP figée ou nom).</summary>
     private string ConnectionName(MountTarget target)
@@ -115,20 +132,6 @@ public sealed class NetUseMounter : IMounter
             if (status.Contains("unavailable", StringComparison.OrdinalIgnoreCase) || status.Contains("disponible", StringComparison.OrdinalIgnoreCase))
                 return MountState.Unavailable;
             return MountState.Disconnected;
-        }
-        return null;
-    }
-
-    /// <summary>Le compte de la ligne « User name » / « Nom d'utilisateur » du détail de
-    /// <c>net use &lt;lecteur&gt;</c>, null sans cette ligne.</summary>
-    internal static string? MountedUser(string netUseDetail)
-    {
-        foreach (var raw in netUseDetail.Split('\n'))
-        {
-            var line = raw.Trim();
-            foreach (var label in new[] { "User name", "Nom d'utilisateur" })
-                if (line.StartsWith(label, StringComparison.OrdinalIgnoreCase))
-                    return line[label.Length..].Trim() is { Length: > 0 } user ? user : null;
         }
         return null;
     }

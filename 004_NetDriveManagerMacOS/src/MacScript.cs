@@ -21,14 +21,15 @@ internal static class MacScript
     }
 
     /// <summary>Remplace <paramref name="destination"/> (fichier système) par <paramref name="content"/>
-    /// en une élévation : le contenu passe par un fichier temporaire copié en place.</summary>
+    /// en une élévation : le contenu passe par un fichier temporaire copié en place, puis le fichier est
+    /// laissé lisible par tous (0644 ; le temporaire est en 0600 et un nouveau fichier en prendrait le mode).</summary>
     public static async Task WriteElevatedAsync(string destination, string content)
     {
         var tmp = Path.GetTempFileName();
         try
         {
             await File.WriteAllTextAsync(tmp, content);
-            await RunElevatedAsync($"cp {Sh(tmp)} {Sh(destination)}");
+            await RunElevatedAsync($"cp {Sh(tmp)} {Sh(destination)} && chmod 644 {Sh(destination)}");
         }
         finally { File.Delete(tmp); }
     }

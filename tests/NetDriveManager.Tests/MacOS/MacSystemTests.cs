@@ -57,6 +57,7 @@ public sealed class MacSystemTests(MacStubs stubs)
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
+    [System.Runtime.Versioning.UnsupportedOSPlatform("windows")]
     public async Task Nsmb_ApplyThenRevert_RestoresTheOriginal(bool existed)
     {
         var conf = Path.Combine(Temp(), "nsmb.conf");
@@ -74,6 +75,8 @@ public sealed class MacSystemTests(MacStubs stubs)
         await tuner.ApplyAsync([a.Key]);
 
         Assert.All(result.Items, i => Assert.True(i.Success));
+        // Lisible par tous, même créé par l'appli : les montages et le panneau le lisent.
+        Assert.Equal(UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.GroupRead | UnixFileMode.OtherRead, File.GetUnixFileMode(conf));
         var after = await tuner.GetSettingsAsync();
         Assert.Equal((a.RecommendedValue, b.RecommendedValue), (Current(after, a), Current(after, b)));
         if (existed) Assert.Contains($"[srv]\n{b.Key}=garde", File.ReadAllText(conf));

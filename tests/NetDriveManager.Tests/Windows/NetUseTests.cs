@@ -58,14 +58,6 @@ public class NetUseTests
         Assert.Equal(MountState.Connected, NetUseMounter.EntryState(french, Target("nas", "data", "Z")));
     }
 
-    [Theory]
-    [InlineData("Local name        Z:\r\nRemote name       \\\\nas\\data\r\nUser name         CORP\\alice\r\nStatus            OK\r\n", @"CORP\alice")]
-    [InlineData("Nom local         Z:\r\nNom d'utilisateur bob@corp.lan\r\n", "bob@corp.lan")]
-    [InlineData("Local name        Z:\r\nUser name\r\nStatus            OK\r\n", null)]
-    [InlineData("Local name        Z:\r\nRemote name       \\\\nas\\data\r\n", null)]
-    public void MountedUser_ReadsUserNameLine(string detail, string? expected)
-        => Assert.Equal(expected, NetUseMounter.MountedUser(detail));
-
     [Fact]
     public void MountArguments_PassPasswordAsOneArgumentWithDomainUser()
     {
