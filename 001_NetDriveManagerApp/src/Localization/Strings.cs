@@ -50,6 +50,7 @@ internal static class Strings
         ["Msg_DriveConnected"] = ("« {0} » est connecté.", "\"{0}\" is connected."),
         ["Msg_DisconnectingDrive"] = ("Déconnexion de « {0} »…", "Disconnecting \"{0}\"…"),
         ["Msg_DriveDisconnected"] = ("« {0} » est déconnecté.", "\"{0}\" is disconnected."),
+        ["Msg_DriveDisconnectFailed"] = ("Échec de la déconnexion : {0}", "Disconnection failed: {0}"),
         ["Msg_AutostartOn"] = ("Activé", "On"),
         ["Msg_AutostartOff"] = ("Désactivé", "Off"),
 
@@ -214,6 +215,7 @@ internal static class Strings
         ["Msg_AutoRemountChangeFailed"] = ("Impossible de modifier le remontage automatique : {0}", "Could not change automatic reconnection: {0}"),
         ["Msg_LogEmpty"] = ("Le journal est vide.", "The log is empty."),
         ["Msg_ConfigSaved"] = ("Configuration enregistrée.", "Settings saved."),
+        ["Msg_ConfigSaveFailed"] = ("Configuration non enregistrée : {0}", "Settings not saved: {0}"),
 
         // --- Réglages : lecteurs et comptes ---
         ["Msg_DrivesCountNone"] = ("Aucun lecteur", "No drive"),

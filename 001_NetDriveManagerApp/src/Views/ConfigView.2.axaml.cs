@@ -20,7 +20,7 @@ public sealed partial class ConfigView : UserControl
         if (_suppressNotificationsToggle) return;
 
         _config.NativeNotifications = NotificationsCheck.IsChecked == true;
-        await _store.SaveAsync(_config).ConfigureAwait(true);
+        if (!await TrySaveConfigAsync()) return;
         AppLog.Info("Notifications natives " + (_config.NativeNotifications ? "activées" : "désactivées") + ".");
         StatusText.Text = _config.NativeNotifications ? Tr("Msg_NotificationsOn") : Tr("Msg_NotificationsOff");
     }
@@ -48,7 +48,7 @@ public sealed partial class ConfigView : UserControl
             _config.InstallId = null;
         }
 
-        await _store.SaveAsync(_config).ConfigureAwait(true);
+        if (!await TrySaveConfigAsync()) return;
         AppLog.Info("Statistiques d'usage " + (optIn ? "activées (opt-in)" : "désactivées") + ".");
         StatusText.Text = optIn ? Tr("Msg_AnalyticsOn") : Tr("Msg_AnalyticsOff");
         // Usage data is sent only after the opt-in has been saved.
@@ -136,7 +136,7 @@ public sealed partial class ConfigView : UserControl
             ShowProfile(ex.Message);
             return;
         }
-        await _store.SaveAsync(_config).ConfigureAwait(true);
+        await TrySaveConfigAsync();
         RefreshProfiles();
         ProfilesCombo.SelectedItem = name;
         ProfileNameBox.Text = string.Empty;
@@ -156,7 +156,7 @@ public sealed partial class ConfigView : UserControl
         // active config and the lists are rebuilt from it.
         _config = await _profiles.LoadAsync(name).ConfigureAwait(true);
         _config.ProfileName = name; // le profil chargé reste actif (persisté via la sauvegarde ci-dessous)
-        await _store.SaveAsync(_config).ConfigureAwait(true);
+        await TrySaveConfigAsync();
         RefreshDrives();
         RefreshAccounts();
         AppLog.Info($"Profil « {name} » chargé et activé ({_config.Targets.Count} lecteur(s), {_config.Credentials.Count} compte(s)).");
@@ -230,7 +230,7 @@ public sealed partial class ConfigView : UserControl
         {
             var imported = await ProfileManager.ImportAsync(path).ConfigureAwait(true);
             _config = imported;
-            await _store.SaveAsync(_config).ConfigureAwait(true);
+            await TrySaveConfigAsync();
             RefreshDrives();
             RefreshAccounts();
             AppLog.Info($"Configuration importée et activée ({_config.Targets.Count} lecteur(s), {_config.Credentials.Count} compte(s)).");
@@ -323,7 +323,7 @@ public sealed partial class ConfigView : UserControl
         if (string.Equals(_config.ProfileName, oldName, StringComparison.Ordinal))
         {
             _config.ProfileName = newName; // persisté pour que le profil actif suive le renommage
-            await _store.SaveAsync(_config).ConfigureAwait(true);
+            await TrySaveConfigAsync();
         }
 
         RefreshProfiles();
@@ -363,14 +363,24 @@ public sealed partial class ConfigView : UserControl
         if (cred.Kind != CredentialKind.Session)
         {
             // The secret is copied under the new id before the old entry is deleted. If no secret
-            // is found, the old id is still deleted and nothing is stored under the new one.
-            var secret = await _platform.Vault.RetrieveAsync(oldId).ConfigureAwait(true);
-            if (secret is not null)
+            // is found, the old id is still deleted and nothing is stored under the new one. A vault
+            // that refuses keeps the account as it was and shows its error in the dialog.
+            try
             {
-                await _platform.Vault.StoreAsync(new Credential { Id = newId, Kind = cred.Kind, Domain = cred.Domain, Username = cred.Username }, secret).ConfigureAwait(true);
-            }
+                var secret = await _platform.Vault.RetrieveAsync(oldId).ConfigureAwait(true);
+                if (secret is not null)
+                {
+                    await _platform.Vault.StoreAsync(new Credential { Id = newId, Kind = cred.Kind, Domain = cred.Domain, Username = cred.Username }, secret).ConfigureAwait(true);
+                }
 
-            await _platform.Vault.DeleteAsync(oldId).ConfigureAwait(true);
+                await _platform.Vault.DeleteAsync(oldId).ConfigureAwait(true);
+            }
+            catch (Exception ex)
+            {
+                RenameError.Text = ex.Message;
+                RenameError.IsVisible = true;
+                return false;
+            }
         }
 
         // The id on the account and every target reference to it are updated together before
@@ -381,11 +391,11 @@ public sealed partial class ConfigView : UserControl
             t.CredentialId = newId; // lie les lecteurs au nouveau nom de compte
         }
 
-        await _store.SaveAsync(_config).ConfigureAwait(true);
+        var saved = await TrySaveConfigAsync();
         RefreshAccounts();
         RefreshDrives();
         AppLog.Info($"Compte « {oldId} » renommé en « {newId} » (lecteurs liés mis à jour).");
-        StatusText.Text = Tr("Msg_AccountRenamed", newId);
+        if (saved) StatusText.Text = Tr("Msg_AccountRenamed", newId);
         return true;
     }
 

@@ -79,7 +79,12 @@ namespace NetDriveManager.App.Views
         private async void OnEditorSave(object? sender, RoutedEventArgs e)
         {
             if (_mode == EditorMode.Drive) SaveDrive();
-            else await SaveAccountAsync();
+            else
+            {
+                // Un coffre qui refuse l'écriture ou la suppression laisse l'éditeur ouvert avec son erreur.
+                try { await SaveAccountAsync(); }
+                catch (Exception ex) { ShowError(ex.Message); }
+            }
         }
 
         private void SaveDrive()
@@ -159,7 +164,7 @@ namespace NetDriveManager.App.Views
             var credential = new Credential { Id = id, Kind = kind, Domain = domain, Username = user };
             // The vault is written before the in-memory list changes, so if StoreAsync or
             // DeleteAsync throws the list still holds the previous account and the editor stays
-            // open.
+            // open, showing the error (OnEditorSave).
             if (kind == CredentialKind.Session)
             {
                 // Un compte « Session » ne porte aucun secret : inutile de
@@ -205,8 +210,7 @@ namespace NetDriveManager.App.Views
         private void OnRemoveAccountClick(object? sender, RoutedEventArgs e)
         {
             if (sender is not Button { Tag: string id }) return;
-            // The task is discarded: an exception from RemoveAccountAsync is neither awaited nor
-            // shown.
+            // The task is discarded: RemoveAccountAsync shows a failing vault delete itself.
             AskConfirm(Tr("Msg_RemoveAccountConfirm", id), Tr("Settings_Remove"), () => _ = RemoveAccountAsync(id));
         }
 
@@ -214,7 +218,12 @@ namespace NetDriveManager.App.Views
         {
             // The vault entry is deleted before the list entry, so a failing delete leaves the
             // account listed and no orphan can hide in the vault.
-            await _platform.Vault.DeleteAsync(id);
+            try { await _platform.Vault.DeleteAsync(id); }
+            catch (Exception ex)
+            {
+                StatusText.Text = ex.Message;
+                return;
+            }
             _config.Credentials.RemoveAll(c => c.Id == id);
             RefreshAccounts();
             AppLog.Info($"Compte « {id} » retiré.");
@@ -228,9 +237,25 @@ namespace NetDriveManager.App.Views
             // Saving always marks the configuration as technician mode, whatever its previous
             // value.
             _config.TechnicianMode = true;
-            await _store.SaveAsync(_config);
+            if (!await TrySaveConfigAsync()) return;
             AppLog.Info($"Configuration enregistrée ({_config.Targets.Count} lecteur(s), {_config.Credentials.Count} compte(s)).");
             StatusText.Text = Tr("Msg_ConfigSaved");
+        }
+
+        /// <summary>Écrit la configuration ; un fichier verrouillé ou sans droit d'écriture
+        /// s'affiche en ligne d'état au lieu de fermer l'appli.</summary>
+        private async Task<bool> TrySaveConfigAsync()
+        {
+            try
+            {
+                await _store.SaveAsync(_config).ConfigureAwait(true);
+                return true;
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                StatusText.Text = Tr("Msg_ConfigSaveFailed", ex.Message);
+                return false;
+            }
         }
 
         private async void OnInstallTriggerClick(object? sender, RoutedEventArgs e)

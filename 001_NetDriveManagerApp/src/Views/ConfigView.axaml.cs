@@ -157,7 +157,7 @@ public sealed partial class ConfigView : UserControl
 
         _config.Language = language;
         LanguageService.Apply(language);
-        await _store.SaveAsync(_config);
+        if (!await TrySaveConfigAsync()) return;
         AppLog.Info($"Langue changée : {language}.");
     }
 
@@ -212,10 +212,10 @@ public sealed partial class ConfigView : UserControl
             : AppTheme.System;
 
         _config.Theme = theme;
-        // The theme is applied before saving, so it shows even if the save then fails; because
-        // this is async void, such a failure is not caught here.
+        // The theme is applied before saving, so it shows even if the save then fails; such a
+        // failure is shown on the status line.
         ThemeService.Apply(theme);
-        await _store.SaveAsync(_config);
+        if (!await TrySaveConfigAsync()) return;
         AppLog.Info($"Apparence changée : {theme}.");
     }
 
@@ -228,7 +228,7 @@ public sealed partial class ConfigView : UserControl
 
         // Null (indeterminate) counts as off.
         _config.AutoUpdate = AutoUpdateCheck.IsChecked == true;
-        await _store.SaveAsync(_config);
+        if (!await TrySaveConfigAsync()) return;
         AppLog.Info($"Mise à jour automatique {(_config.AutoUpdate ? "activée" : "désactivée")}.");
         StatusText.Text = _config.AutoUpdate ? Tr("Msg_AutoUpdateOn") : Tr("Msg_AutoUpdateOff");
     }
@@ -241,7 +241,7 @@ public sealed partial class ConfigView : UserControl
         }
 
         _config.BetaChannel = BetaCheck.IsChecked == true;
-        await _store.SaveAsync(_config);
+        if (!await TrySaveConfigAsync()) return;
         AppLog.Info($"Canal Beta {(_config.BetaChannel ? "activé" : "désactivé")}.");
         StatusText.Text = _config.BetaChannel ? Tr("Msg_BetaOn") : Tr("Msg_BetaOff");
     }

@@ -69,7 +69,8 @@ public sealed partial class MainWindow : Window
         {
             AppLog.Error($"Échec de la mise à jour automatique : {ex.Message}");
             UpdateText.Text = Tr("Msg_UpdateFailed");
-            UpdateButton.IsVisible = true;
+            // Sans service créé (flux ou configuration illisible), le bouton ne pourrait rien faire.
+            UpdateButton.IsVisible = _updater is not null;
             UpdateButton.IsEnabled = true;
             UpdateBanner.IsVisible = true;
         }

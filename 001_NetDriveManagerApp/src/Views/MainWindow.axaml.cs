@@ -546,7 +546,11 @@ public sealed partial class MainWindow : Window
         _failures.Remove(id);
         AppLog.Info($"Déconnexion de « {target.Label} » : {result.Message}");
         StatusText.Text = result.Message;
-        Toast(Tr("Msg_DriveDisconnected", target.Label));
+        var failed = result.State == MountState.Failed;
+        Toast(failed
+            ? Tr("Msg_DriveDisconnectFailed", result.Message)
+            : Tr("Msg_DriveDisconnected", target.Label),
+            failed ? NotificationType.Error : NotificationType.Information);
         await RefreshAsync();
     }
 

@@ -67,6 +67,20 @@ public sealed class ConfigViewTests : IDisposable
         Assert.Equal(1, v.DrivesList.ItemCount);
         Assert.Equal("srv-commun", Assert.Single(Ui.Store.Load().Targets).Id); // rien n'est écrit avant « Enregistrer »
 
+        // Un fichier de configuration impossible à écrire : l'échec s'affiche, l'appli reste ouverte.
+        var path = ConfigStore.DefaultPath();
+        File.Move(path, path + ".ok");
+        Directory.CreateDirectory(path);
+        try
+        {
+            Ui.Click(Ui.Btn(v, "Save"));
+            await Ui.Until(() => v.StatusText.Text!.StartsWith(Ui.Tr("Msg_ConfigSaveFailed", "")));
+        }
+        finally
+        {
+            Directory.Delete(path);
+            File.Move(path + ".ok", path);
+        }
         Ui.Click(Ui.Btn(v, "Save"));
         await Ui.Until(() => Ui.Store.Load().TechnicianMode);
         var t = Assert.Single(Ui.Store.Load().Targets);
@@ -132,6 +146,24 @@ public sealed class ConfigViewTests : IDisposable
         Ui.Click(v.ConfirmButton);
         await Ui.Until(() => v.AccountsList.ItemCount == 1);
         Assert.Null(await vault.RetrieveAsync("compta"));
+
+        // Un coffre qui refuse l'écriture : l'éditeur reste ouvert avec son erreur, rien n'est ajouté.
+        var keychain = Path.Combine(new MacOS.MacStubs().State, "keychain.json");
+        File.Move(keychain, keychain + ".ok");
+        Directory.CreateDirectory(keychain);
+        try
+        {
+            Ui.Click(Ui.Btn(v, "Settings_AddAccount"));
+            (v.CredId.Text, v.CredUser.Text, v.CredPassword.Text) = ("neuf", "alice", "pw");
+            Ui.Click(Ui.Btn(v.Editor, "Save"));
+            await Ui.Until(() => v.EditorError.IsVisible);
+            Assert.True(v.Editor.IsVisible && v.EditorError.Text!.StartsWith("Trousseau") && v.AccountsList.ItemCount == 1);
+        }
+        finally
+        {
+            Directory.Delete(keychain);
+            File.Move(keychain + ".ok", keychain);
+        }
     }
 
     [AvaloniaFact]

@@ -193,6 +193,26 @@ public sealed class MainWindowTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task Fix_remounts_a_drive_mounted_under_another_account_with_the_configured_one()
+    {
+        var (config, target, platform) = await Ui.StubDriveAsync();
+        try
+        {
+            // Le partage est déjà monté par « bob » (table du remplaçant mount_smbfs).
+            File.AppendAllText(Path.Combine(new MacOS.MacStubs().State, "mounts.tsv"), $"127.0.0.1\tpartage\tbob\t{Path.GetTempPath()}ndm-bob\n");
+            var w = await Ui.Open(config);
+            var banner = Ui.Get<Border>(w, "ConflictBanner");
+            await Ui.Until(() => banner.IsVisible);
+            Ui.Click(Ui.Btn(w, "Common_Fix", target.Id));
+            await Ui.Until(async () => await platform.Mounter.GetMountedUserAsync(target) == "alice" && !banner.IsVisible);
+        }
+        finally
+        {
+            await platform.Mounter.UnmountAsync(target);
+        }
+    }
+
+    [AvaloniaFact]
     public async Task Tray_reconnects_and_notifies_close_hides_to_it_it_shows_or_quits_size_kept()
     {
         var (config, target, platform) = await Ui.StubDriveAsync();
