@@ -8,7 +8,7 @@ root="$(cd "$(dirname "$0")/.." && pwd)"
 export PATH="$root/stubs/macos/bin:$PATH"
 export NETDRIVEMANAGER_PLATFORM=macos
 export NDM_STUB_STATE="${NDM_STUB_STATE:-$HOME/.netdrivemanager-stubs}"
-run=(dotnet run --project "$root/001_NetDriveManagerApp" --)
+run=(dotnet run --project "$root/NetDriveManager.App" --)
 if [ -z "${DISPLAY:-}" ] && [[ " $* " != *" --mount "* ]]; then
   command -v xvfb-run >/dev/null || { apt-get update -q && apt-get install -y -q xvfb xauth; }
   run=(xvfb-run -a -s "-screen 0 1280x900x24" "${run[@]}")
