@@ -514,8 +514,7 @@ namespace NetDriveManager.App.Views
             {
                 // A throwaway button carries the Id in Tag, matching what OnDiagnosticClicked
                 // pulls from a real row button.
-                var fake = new Button { Tag = target.Id };
-                OnDiagnosticClicked(fake, new RoutedEventArgs());
+                OnDiagnosticClicked(new Button { Tag = target.Id }, new RoutedEventArgs());
             }
         }
     }

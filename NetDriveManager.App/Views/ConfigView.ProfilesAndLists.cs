@@ -228,8 +228,7 @@ public sealed partial class ConfigView : UserControl
 
         try
         {
-            var imported = await ProfileManager.ImportAsync(path).ConfigureAwait(true);
-            _config = imported;
+            _config = await ProfileManager.ImportAsync(path).ConfigureAwait(true);
             await TrySaveConfigAsync();
             RefreshDrives();
             RefreshAccounts();

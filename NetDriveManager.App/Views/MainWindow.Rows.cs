@@ -52,8 +52,7 @@ public sealed partial class MainWindow : Window
                 // A row already Connected ignores the connecting flag and falls through to the
                 // conflict or state branches.
                 IsConnecting = true;
-                var cMountingTxt = Tr("Msg_RowConnecting");
-                StatusText = cMountingTxt;
+                StatusText = Tr("Msg_RowConnecting");
                 StatusBrush = Blue;
                 BadgeBg = BlueBg;
                 SolidBadge = Blue;
@@ -64,8 +63,7 @@ public sealed partial class MainWindow : Window
             if (conflictUser != null)
             {
                 HasConflict = true;
-                var cOtherAccountTxt = Tr("Msg_RowOtherAccount");
-                StatusText = cOtherAccountTxt;
+                StatusText = Tr("Msg_RowOtherAccount");
                 StatusBrush = Amber;
                 BadgeBg = AmberBg;
                 SolidBadge = Amber;

@@ -319,8 +319,8 @@ public sealed partial class MainWindow : Window
             // Conflit de montage : un *autre* compte a déjà ouvert cette ressource
             // (une autre auth écrase la nôtre). Vérifié seulement hors connexion en
             // cours et pour les comptes non Kerberos.
-            var conflictUser = (string?)null;
-            var expectedUser = (string?)null;
+            string? conflictUser = null;
+            string? expectedUser = null;
             // The conflict check runs only for a real probe of a connected share, and is skipped
             // while a connect pass is running. During that pass the mounted user can still be
             // changing, which could flag a false conflict.
