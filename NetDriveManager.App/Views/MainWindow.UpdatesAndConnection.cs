@@ -97,7 +97,7 @@ public sealed partial class MainWindow : Window
 
             // Up to three passes with a 4-second pause between them, for at most 8 seconds of
             // waiting; the loop stops early once every row reports connected.
-            for (int attempt = 1; attempt <= 3; attempt++)
+            for (int attempt = 1; attempt <= _connectMax; attempt++)
             {
                 _connectAttempt = attempt;
                 UpdateHero();
@@ -107,7 +107,7 @@ public sealed partial class MainWindow : Window
                 // The rows are refreshed first, so this reads the state left by the pass that just
                 // ran.
                 if (_rows.All(r => r.IsConnected)) break;
-                if (attempt < 3) await System.Threading.Tasks.Task.Delay(System.TimeSpan.FromSeconds(4));
+                if (attempt < _connectMax) await System.Threading.Tasks.Task.Delay(System.TimeSpan.FromSeconds(4));
             }
         }
         finally
