@@ -123,7 +123,7 @@ public sealed partial class ConfigView : UserControl
 
     /// <summary>
     /// Écrit l'entrée épinglée dans <c>hosts</c> pour la cible ouverte dans la carte — via
-    /// <see cref="IHostsFileService.AddEntryElevatedAsync"/> (un UAC s'affiche).
+    /// <see cref="Core.Abstractions.IHostsManager.AddEntryElevatedAsync"/> (un UAC s'affiche).
     /// </summary>
     private async void OnAddHostsClicked(object? sender, RoutedEventArgs e)
     {
