@@ -45,8 +45,7 @@ public sealed partial class MainWindow : Window
             // showing the amber warning.
             IsConnected = state == MountState.Connected;
 
-            // Petición en vuelo: la tarjeta se muestra en azul (:is-connecting)
-            // hasta que el driver confirme.
+            // Connexion en cours : la carte s'affiche en bleu jusqu'à ce que le montage aboutisse.
             if (connecting && !IsConnected)
             {
                 // A row already Connected ignores the connecting flag and falls through to the
@@ -88,36 +87,35 @@ public sealed partial class MainWindow : Window
             ActionHint = IsConnected ? Tr("Msg_RowHintOpen") : state == MountState.Failed && failure is not null ? failure : Tr("Msg_RowHintConnect");
         }
 
-        /// <summary>Identificador estable de la unidad (MountTarget.Id).</summary>
+        /// <summary>Identifiant stable du lecteur (MountTarget.Id).</summary>
         public string Id { get; }
         public string Label { get; }
         public string Detail { get; }
         public string StatusText { get; }
-        // Estado en geometría (icono na cor do estado).
+        // L'état en géométrie (icône dans la couleur de l'état).
         public Geometry? IconData { get; }
-        // De cor do estado que comparten punto, etiqueta y fondo.
+        // Couleurs de l'état, communes à la pastille, à l'étiquette et au fond.
         public IBrush StatusBrush { get; }
         public IBrush BadgeBg { get; }
         public IBrush SolidBadge { get; }
-        // Qué hace un click no punto/etiqueta según o estado.
+        // Ce que fait un clic sur la carte, selon l'état.
         public string ActionHint { get; }
-        /// <summary>Nombe accesible da tarxeta pra lectores de ecrán: nome da
-        /// unidade + estado + acción que fai un click (LOCALIZADO).</summary>
+        /// <summary>Nom accessible de la carte pour les lecteurs d'écran : nom du
+        /// lecteur + état + action d'un clic (traduit).</summary>
         public string AccessibleName => Tr("Msg_RowAccessibleName", Label, StatusText, ActionHint);
         public bool IsConnected { get; }
-        // True mentres hai unha petición de (des)conexión en vuelo (desde o
-        // click, reconnect o disconnect ata que o driver confirme): a unidade
-        // bloquéase e a tarxeta mostra o estado de carga en azul (:is-connecting).
+        // Vrai pendant un passage de connexion tant que le lecteur n'est pas monté : la carte
+        // affiche le chargement en bleu.
         public bool IsConnecting { get; }
-        // True cando a unidade segue montada por outra sesión con credenciales
-        // distintas: a tarxeta mostra o aviso en ámbar.
+        // Vrai quand le lecteur est monté sous un autre compte que celui configuré : la carte
+        // affiche l'avertissement orange.
         public bool HasConflict { get; }
         /// <summary>
         /// Also true while a request is in flight. Use CanConnect to exclude connecting rows.
         /// </summary>
         public bool IsDisconnected => IsConnected == false;
-        // Conectable: desconectada y sin petición en curso — dobre gardiá contra
-        // connect paralelo da mesma unidade (click + reconexión automática).
+        // Connectable : déconnecté et sans connexion en cours, ce qui évite de connecter deux fois
+        // le même lecteur en parallèle (clic + reconnexion automatique).
         public bool CanConnect => IsConnected == false && IsConnecting == false;
     }
 
